@@ -11,6 +11,8 @@ namespace RequiredComponentsInstaller
 {
     public partial class RequiredComponentControl : UserControl
     {
+        internal enum UserState { OK, CanceledByUser, ConnectionError, DownloadingError, InstallingError }
+
         public event EventHandler InstallDone;
         static WebClient WC = new WebClient();
 
