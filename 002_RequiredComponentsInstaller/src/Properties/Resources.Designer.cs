@@ -20,15 +20,15 @@ namespace RequiredComponentsInstaller.Properties {
         }
         
         internal static System.Drawing.Bitmap done {
-            get { return ((System.Drawing.Bitmap)(ResourceManager.GetObject("done"))); }
+            get { return new System.Drawing.Bitmap(new System.IO.MemoryStream((byte[])ResourceManager.GetObject("done"))); }
         }
         
         internal static System.Drawing.Bitmap error {
-            get { return ((System.Drawing.Bitmap)(ResourceManager.GetObject("error"))); }
+            get { return new System.Drawing.Bitmap(new System.IO.MemoryStream((byte[])ResourceManager.GetObject("error"))); }
         }
         
         internal static System.Drawing.Bitmap downloading {
-            get { return ((System.Drawing.Bitmap)(ResourceManager.GetObject("downloading"))); }
+            get { return new System.Drawing.Bitmap(new System.IO.MemoryStream((byte[])ResourceManager.GetObject("downloading"))); }
         }
     }
 }
