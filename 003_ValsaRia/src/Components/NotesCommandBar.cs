@@ -1,9 +1,14 @@
+using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.Linq;
+using System.Reflection;
 using Microsoft.Office.Core;
 using ValsaRia.Core;
 using ValsaRia.Core.Office;
+using ValsaRia.Globalization;
+using ValsaRia.Properties;
 using CommandBar = Microsoft.Office.Core.CommandBar;
 using CommandBarButton = Microsoft.Office.Core.CommandBarButton;
 using CommandBarControl = Microsoft.Office.Core.CommandBarControl;
@@ -58,6 +63,103 @@ namespace ValsaRia.Components
             commandBarButtons.Add(ctrl);
 
             return ctrl;
+        }
+
+        /// <summary>
+        /// One entry per Menu constant, shared by the toolbar and the ribbon: the ribbon control id
+        /// is the constant's name, and both show the same caption and Resources image. Action is
+        /// what the ribbon runs (the toolbar routes through CommandBar_Callback); the two toggles
+        /// have none, as NotesRibbon.OnToggle handles them.
+        /// </summary>
+        internal sealed class MenuEntry
+        {
+            internal readonly int Number;
+            internal readonly string Id;
+            internal readonly string Image;
+            internal readonly Action Action;
+            private readonly Func<string> caption;
+
+            internal MenuEntry(int number, Func<string> caption, string image, Action action)
+            {
+                Number = number; this.caption = caption; Image = image; Action = action;
+                Id = typeof(Menu).GetFields(BindingFlags.NonPublic | BindingFlags.Static)
+                                 .First(f => (int) f.GetValue(null) == number).Name;
+            }
+
+            // Read on each use, as Lang can only be read once the add-in has started.
+            internal string Caption { get { return caption(); } }
+        }
+
+        internal static readonly MenuEntry[] Entries =
+        {
+            new MenuEntry(Menu.PaneManagement, () => Lang.Notes, "_NotesPane", null),
+            new MenuEntry(Menu.FixPaneVisibility, () => Lang.Pin, "_Fix", null),
+            new MenuEntry(Menu.SearchNotes, () => Lang.Search, "_Search", Notes.AddIn_SearchPane),
+            new MenuEntry(Menu.AddNote, () => Lang.TextNote, "_TextNote", Notes.AddIn_AddTextNote),
+            new MenuEntry(Menu.AddNoteFromTemplate, () => Lang.FromTemplate, "templates", Notes.AddIn_AddTextNoteFromTemplate),
+            new MenuEntry(Menu.CaptureWebPage, () => Lang.WebPage, "_WebNote", Notes.AddIn_AddWebPage),
+            new MenuEntry(Menu.AttachLink, () => Lang.AttachLink, "_AttachLink", Notes.AddIn_AttachLink),
+            new MenuEntry(Menu.AttachFile, () => Lang.AttachFile, "_AttachFile", Notes.AddIn_AttachFile),
+            new MenuEntry(Menu.RenameNote, () => Lang.RenameNote, "_RenameNote", Notes.AddIn_RenameNote),
+            new MenuEntry(Menu.DeleteNote, () => Lang.DeleteNote, "_DeleteNote", Notes.AddIn_DeleteNote),
+            new MenuEntry(Menu.DeleteAttachment, () => Lang.DeleteAttachment, "_DeleteAttachment", Notes.AddIn_DeleteAttachment),
+            new MenuEntry(Menu.FromComments, () => Lang.FromComments, "_Comments", Notes.AddIn_FromComments),
+            new MenuEntry(Menu.ToComments, () => Lang.ToComments, "_Comments", Notes.AddIn_ToComments),
+            new MenuEntry(Menu.FromCells, () => Lang.FromCells, "_Cells", Notes.AddIn_FromCells),
+            new MenuEntry(Menu.ToCells, () => Lang.ToCells, "_Cells", Notes.AddIn_ToCells),
+            new MenuEntry(Menu.FromFiles, () => Lang.FromFiles, "_Files", Notes.AddIn_FromFiles),
+            new MenuEntry(Menu.ToFiles, () => Lang.ToFiles, "_Files", Notes.AddIn_ToFiles),
+            new MenuEntry(Menu.ToWord, () => Lang.ExportToWord, "_ExportToWord", Notes.AddIn_ExportToWord),
+            new MenuEntry(Menu.Directory, () => Lang.DirectoryIndex, "_Directory", Notes.AddIn_DirectoryIndex),
+            new MenuEntry(Menu.CopyNotes, () => Lang.Copy, "_CopyNotes", Notes.AddIn_CopyNotes),
+            new MenuEntry(Menu.PasteNotes, () => Lang.Paste, "_PasteNotes", Notes.AddIn_PasteNotes),
+            new MenuEntry(Menu.Manual, () => Lang.Manual, "_Manual", Notes.AddIn_LaunchManual),
+            new MenuEntry(Menu.Settings, () => Lang.Settings, "_Settings", Notes.AddIn_LaunchSettings),
+            new MenuEntry(Menu.About, () => Lang.About, "_About", Notes.AddIn_LaunchAboutDialog),
+            // Register opens the same About dialog, as on the toolbar.
+            new MenuEntry(Menu.Register, () => Lang.Activation, "_Activation", Notes.AddIn_LaunchAboutDialog),
+        };
+
+        /// <summary>
+        /// The entry for a ribbon control id, or null for an id that is no Menu entry.
+        /// </summary>
+        internal static MenuEntry FindEntry(string id)
+        {
+            return Array.Find(Entries, e => e.Id == id);
+        }
+
+        /// <summary>
+        /// Builds the toolbar for the older Office version, or reuses the one already there by its
+        /// name, finding each button again by its Tag. Every Menu entry becomes a button whose
+        /// Parameter is its Menu number; Register shows only while the add-in is not activated.
+        /// </summary>
+        internal static void Create()
+        {
+            CommandBars bars = Notes.Application.CommandBars;
+            object missing = Type.Missing;
+
+            try { commandBar = bars[Lang.Toolbarname]; }
+            catch { commandBar = null; }
+
+            if (commandBar == null)
+                commandBar = bars.Add(Lang.Toolbarname, MsoBarPosition.msoBarTop, false, true);
+
+            foreach (MenuEntry entry in Entries)
+            {
+                CommandBarControl control = commandBar.FindControl(MsoControlType.msoControlButton, missing, entry.Caption, missing, missing)
+                                            ?? commandBar.Controls.Add(MsoControlType.msoControlButton, missing, missing, missing, true);
+
+                CommandBarButton button = SetButton(entry.Number != Menu.Register || Settings.Default.NotActivated, control,
+                                                    entry.Caption, CommandBar_Callback,
+                                                    (Bitmap) Resources.ResourceManager.GetObject(entry.Image));
+                button.Parameter = entry.Number.ToString();
+
+                if (entry.Number == Menu.PaneManagement) NotesPaneButton2003 = button;
+                else if (entry.Number == Menu.FixPaneVisibility) FixPaneButton2003 = button;
+                else if (entry.Number == Menu.Register) RegisterButton2003 = button;
+            }
+
+            commandBar.Visible = true;
         }
 
         /// <summary>

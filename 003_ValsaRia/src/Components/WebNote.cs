@@ -283,11 +283,13 @@ namespace ValsaRia.Components
 
         public static bool WordToolbarDisplayed()
         {
-            return false;
+            return Properties.Settings.Default.WordToolbarDisplayed;
         }
 
         public static void WordToolbarDisplayed(bool State)
         {
+            Properties.Settings.Default.WordToolbarDisplayed = State;
+            Properties.Settings.Default.Save();
         }
 
         #region Component Designer generated code
