@@ -743,9 +743,9 @@ namespace ValsaRia.Core
                 Range c2 = c1.Find(string.Empty, NO, XlFindLookIn.xlFormulas, XlLookAt.xlWhole, XlSearchOrder.xlByRows, XlSearchDirection.xlNext, false, NO, false);
                 int row_number = c2.Row;
 
-                // While not activated, a free row beyond 15 blocks the insert, and -1 is returned
-                // so that dbInsert fails.
-                if (Settings.Default.NotActivated && row_number > 15)
+                // While not activated, a free row beyond 16 (15 notes below the header row) blocks
+                // the insert, and -1 is returned so that dbInsert fails.
+                if (Settings.Default.NotActivated && row_number > 16)
                 {
                     if (MessageBox.Show(Lang.NotesLimit, string.Empty, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
                         About.x.ShowDialog();
@@ -956,7 +956,7 @@ namespace ValsaRia.Core
 
                         bool firstAreRtfHeader = false;
                         int index = 0;
-                        using (FileStream fs = new FileStream(DestinationFilePath, FileMode.OpenOrCreate, FileAccess.Write, FileShare.None))
+                        using (FileStream fs = new FileStream(DestinationFilePath, FileMode.Create, FileAccess.Write, FileShare.None))
                         {
                             using (BinaryWriter bw = new BinaryWriter(fs, Encoding.Default))
                             {
@@ -981,9 +981,7 @@ namespace ValsaRia.Core
                         {
                             if (firstAreRtfHeader)
                             {
-                                // FileMode.OpenOrCreate does not truncate, so a rewrite that is
-                                // shorter than the existing file leaves old bytes at the end.
-                                using (FileStream fs = new FileStream(DestinationFilePath, FileMode.OpenOrCreate, FileAccess.Write, FileShare.None))
+                                using (FileStream fs = new FileStream(DestinationFilePath, FileMode.Create, FileAccess.Write, FileShare.None))
                                 {
                                     using (StreamWriter bw = new StreamWriter(fs))
                                     {
@@ -999,7 +997,7 @@ namespace ValsaRia.Core
                     }
                     else
                     {
-                        using (FileStream fs = new FileStream(DestinationFilePath, FileMode.OpenOrCreate, FileAccess.Write, FileShare.None))
+                        using (FileStream fs = new FileStream(DestinationFilePath, FileMode.Create, FileAccess.Write, FileShare.None))
                         {
                             using (StreamWriter bw = new StreamWriter(fs))
                             {
@@ -1056,7 +1054,7 @@ namespace ValsaRia.Core
                     int startRow = dbRelayoutForData(NoteID, newDataLength);
                     int startColumn = 8;
 
-                    dbSheet = DatabaseWorksheet;
+                    Worksheet dbSheet = DatabaseWorksheet;
 
                     int num = content.Length / binaryDataLengthPerSingleCell;
                     int startIndex = 0;
@@ -1793,8 +1791,6 @@ namespace ValsaRia.Core
                                     }
                                 }
                                 app1 = null;
-
-                                ActiveCellComment += "|" + noteID;
 
                                 setCellComment(t, id + '|' + noteID);
                             }
