@@ -239,6 +239,22 @@ namespace Microsoft.Office.Interop.Excel
         public Range Cells => new Range(this, 1, 1, MaxRows, MaxColumns);
         public Range Rows => new Range(this, 1, 1, MaxRows, MaxColumns, RangeKind.Rows);
 
+        /// <summary>From the first to the last row and column holding anything; A1 on an empty sheet.</summary>
+        public Range UsedRange
+        {
+            get
+            {
+                if (cells.Count == 0) return new Range(this, 1, 1, 1, 1);
+                int r1 = MaxRows, c1 = MaxColumns, r2 = 1, c2 = 1;
+                foreach (int key in cells.Keys)
+                {
+                    int r = key / MaxColumns + 1, c = key % MaxColumns + 1;
+                    r1 = Math.Min(r1, r); c1 = Math.Min(c1, c); r2 = Math.Max(r2, r); c2 = Math.Max(c2, c);
+                }
+                return new Range(this, r1, c1, r2, c2);
+            }
+        }
+
         /// <summary>Renaming checks the name as Excel does: 1 to 31 characters, none of :\/?*[], unique.</summary>
         public string Name
         {
