@@ -100,8 +100,9 @@ namespace ValsaRia.Example
 
         private static void StartExcel(string workbook)
         {
-            // As setup does: the folder holding ValsaRia.dll and its Help folder.
-            string folder = Path.GetDirectoryName(typeof(ThisAddIn).Assembly.Location);
+            // As setup does: the folder holding ValsaRia.dll and its Help folder (its CodeBase, as
+            // a test runner's shadow copy moves Location to a folder without Help).
+            string folder = Path.GetDirectoryName(new Uri(typeof(ThisAddIn).Assembly.CodeBase).LocalPath);
             Registry.SetValue(AddInKey, "InstallPath", folder);
 
             Excel = new Excel.Application("12.0");
@@ -123,7 +124,7 @@ namespace ValsaRia.Example
 
         /// <summary>
         /// select A1[:B3] | type A1 text | click ID-or-cell-menu-caption | answer [BUTTON [TEXT]] |
-        /// save [PATH] | close | open PATH | new | print | db | word | pane | quit
+        /// save [PATH] | close | open PATH | new | print | db | word | pane | search TEXT | choose ADDRESS | quit
         /// </summary>
         private static void Execute(string line)
         {
@@ -188,13 +189,27 @@ namespace ValsaRia.Example
                 case "pane":
                     Pane();
                     return;
+                case "search":
+                    // Into the shown search pane's box, then its button, as the user types; the results listed.
+                    Form searchPane = (Form)CTPFactory.SearchPane2007;
+                    Answer(searchPane, All(searchPane).OfType<Button>().First().Text, rest);
+                    foreach (ListViewItem item in All(searchPane).OfType<ListView>().First().Items)
+                        Print("  result " + item.Text + " \"" + item.SubItems[1].Text + "\"");
+                    return;
+                case "choose":
+                    // Double-clicks the search result of that cell address.
+                    ListView results = All((Form)CTPFactory.SearchPane2007).OfType<ListView>().First();
+                    foreach (ListViewItem item in results.Items) item.Selected = item.Text == rest;
+                    typeof(ListView).GetMethod("OnItemActivate", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(results, new object[] { EventArgs.Empty });
+                    Print("chose " + rest + ", active cell " + Excel.ActiveCell.get_Address(false, false));
+                    return;
                 case "quit":
                     AddIn.Shutdown();
                     Print("bye");
                     Application.ExitThread();
                     return;
                 default:
-                    Print("unknown command " + words[0] + ": select, type, click, answer, save, close, open, new, print, db, word, pane, quit");
+                    Print("unknown command " + words[0] + ": select, type, click, answer, save, close, open, new, print, db, word, pane, search, choose, quit");
                     return;
             }
         }

@@ -603,7 +603,7 @@ namespace ValsaRia.Core
                 Workbook wb = ActiveBook.ExcelWorkbook;
                 foreach (Worksheet ws in wb.Worksheets)
                 {
-                    Range r = ws.Cells.Find("|" + NoteID, Type.Missing, XlFindLookIn.xlComments, XlLookAt.xlPart, XlSearchOrder.xlByRows, XlSearchDirection.xlNext, false, Type.Missing, false);
+                    Range r = FindCellWithNote(ws, NoteID);
                     if (r != null) return r;
                 }
             }
@@ -611,6 +611,21 @@ namespace ValsaRia.Core
             {
             }
             return null;
+        }
+
+        /// <summary>
+        /// The sheet's cell whose note references hold the ID, or null. Find's "|1" also matches
+        /// "|12", so the matches are looked at in turn until the search comes round.
+        /// </summary>
+        Range FindCellWithNote(Worksheet ws, int NoteID)
+        {
+            Range first = ws.Cells.Find("|" + NoteID, NO, XlFindLookIn.xlComments, XlLookAt.xlPart, XlSearchOrder.xlByRows, XlSearchDirection.xlNext, false, NO, false), r = first;
+            while (r != null && !getCellComment(r).Split(splitter).Contains(NoteID.ToString()))
+            {
+                r = ws.Cells.Find("|" + NoteID, r, XlFindLookIn.xlComments, XlLookAt.xlPart, XlSearchOrder.xlByRows, XlSearchDirection.xlNext, false, NO, false);
+                if (r.get_Address() == first.get_Address()) r = null;
+            }
+            return r;
         }
 
 
@@ -1059,10 +1074,12 @@ namespace ValsaRia.Core
                     int num = content.Length / binaryDataLengthPerSingleCell;
                     int startIndex = 0;
                     int num2 = 0;
+                    // Each chunk goes in after a ' so that Excel keeps it as text, not as a number
+                    // or a formula.
                     while (num2 < num)
                     {
                         ((dbSheet.Cells[startRow, startColumn++] as Range)).Value2 =
-                            (object)content.Substring(startIndex, binaryDataLengthPerSingleCell);
+                            (object)("'" + content.Substring(startIndex, binaryDataLengthPerSingleCell));
                         if (startColumn > dataRowLength)
                         {
                             startColumn = 1;
@@ -1072,8 +1089,10 @@ namespace ValsaRia.Core
                         startIndex += binaryDataLengthPerSingleCell;
                     }
 
-                    ((dbSheet.Cells[startRow, startColumn] as Range)).Value2 =
-                        (object)content.Substring(startIndex);
+                    // A whole last chunk leaves no rest: writing "" could empty the next note's ID.
+                    if (startIndex < content.Length)
+                        ((dbSheet.Cells[startRow, startColumn] as Range)).Value2 =
+                            (object)("'" + content.Substring(startIndex));
                     break;
             }
         }
@@ -1091,7 +1110,7 @@ namespace ValsaRia.Core
 
             foreach (var x in Value)
             {
-                ((ws.Cells[startRow, startColumn++] as Range)).Value2 = x;
+                ((ws.Cells[startRow, startColumn++] as Range)).Value2 = "'" + x;
                 if (startColumn > dataRowLength)
                 {
                     startColumn = 1;
@@ -1125,10 +1144,10 @@ namespace ValsaRia.Core
                     // file writes no cells and stores a length of 0.
                     while ((l = fs.Read(t, 0, isBase64)) > 0)
                     {
-                        ((wb.Cells[startRow, currentColumn++] as Range)).Value2 =
-                            Base64Encode == DataEncoded.InBase64 ?
+                        ((wb.Cells[startRow, currentColumn++] as Range)).Value2 = "'" +
+                            (Base64Encode == DataEncoded.InBase64 ?
                             Convert.ToBase64String(t, 0, l) :
-                            Encoding.Default.GetString(t, 0, l);
+                            Encoding.Default.GetString(t, 0, l));
 
                         if (currentColumn > dataRowLength)
                         {
@@ -1343,7 +1362,7 @@ namespace ValsaRia.Core
             {
                 foreach (Worksheet ws in ActiveBook.ExcelWorkbook.Worksheets)
                 {
-                    Range r = ws.Cells.Find(splitter[0].ToString() + NoteID, NO, XlFindLookIn.xlComments, XlLookAt.xlPart, XlSearchOrder.xlByRows, XlSearchDirection.xlNext, false, NO, false);
+                    Range r = FindCellWithNote(ws, NoteID);
                     if (r != null)
                     {
                         r.Worksheet.Activate();
@@ -2027,7 +2046,8 @@ namespace ValsaRia.Core
                     int noteID = IsNoteAttachment ? NotesViewer.x.SelectedAttachmentID : NotesViewer.x.SelectedNoteID;
                     if (noteID == -1) return;
 
-                    ActiveCellComment = ActiveCellComment.Replace("|" + noteID, string.Empty);
+                    // Only the whole ID goes: deleting 1 keeps "|12".
+                    ActiveCellComment = Regex.Replace(ActiveCellComment, "[|]" + noteID + "(?!\\d)", string.Empty);
                     dbDelete(noteID);
 
                     NotesViewer.x.RemoveNoteControl(IsNoteAttachment);
