@@ -7,7 +7,6 @@ using System.Reflection;
 using System.Windows.Forms;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.Excel;
-using ValsaRia;
 using ValsaRia.Components;
 using ValsaRia.Core;
 using ValsaRia.Core.Office;
@@ -212,11 +211,14 @@ public class AddInProgramTests
     /// <summary>A toolbar button (Office 2003) as Create makes it: the Menu entry's number as its Parameter.</summary>
     static CommandBarButton Button(string id) => new CommandBarButton { Parameter = NotesCommandBar.FindEntry(id).Number.ToString() };
 
+    static Control ui;
+
     /// <summary>Clicks it through the toolbar's callback, posted as a click is, and returns what it printed.</summary>
     string Click(CommandBarButton button)
     {
         MethodInfo callback = typeof(NotesCommandBar).GetMethod("CommandBar_Callback", BindingFlags.NonPublic | BindingFlags.Static);
-        NotesViewer.x.BeginInvoke((MethodInvoker)(() => callback.Invoke(null, new object[] { button, false })));
+        ui = ui ?? Host.Invoke(() => { Control c = new Control(); c.Handle.ToInt64(); return c; });
+        ui.BeginInvoke((MethodInvoker)(() => callback.Invoke(null, new object[] { button, false })));
         return host.Run("");
     }
 
