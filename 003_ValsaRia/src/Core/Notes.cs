@@ -683,9 +683,10 @@ namespace ValsaRia.Core
                 Match match = regex.Match(comText);
                 if (match.Success)
                 {
-                    comText = comText.Remove(match.Index, match.Length).Trim();
+                    comText = comText.Remove(match.Index, match.Length).Insert(match.Index, value).Trim();
                 }
-                comText += value;
+                else
+                    comText += value;
 
                 if (comText == string.Empty)
                     activeCellComment.Delete();
@@ -1651,7 +1652,7 @@ namespace ValsaRia.Core
 
                     try
                     {
-                        string ext = Path.GetExtension(Content);
+                        string ext = Path.GetExtension(Content).ToLower();
                         switch (ext)
                         {
                             case ".docx":
