@@ -1,4 +1,10 @@
+using System;
+using System.IO;
 using System.Linq;
+using System.Windows.Forms;
+using Microsoft.Office.Interop.Excel;
+using ValsaRia.Components;
+using ValsaRia.Core;
 using ValsaRia.Example;
 using Xunit;
 
@@ -23,4 +29,31 @@ public class AddInHost
     {
         return string.Concat(lines.Select(Host.Run));
     }
+
+    /// <summary>Empties the notes pane: each text note's unload shows Mono's message, answered.</summary>
+    public void Unload()
+    {
+        Run(Enumerable.Repeat("answer OK", Host.Invoke(() => Host.All(NotesViewer.x).OfType<TabControl>().First().TabCount)).ToArray());
+        Host.Invoke(() => { NotesViewer.x.UnloadAllAndHide(); return 0; });
+        Run("answer");
+    }
+
+    /// <summary>A new workbook with A1 selected, the pane emptied, its toggle as asked and the pin off.</summary>
+    public void NewBook(bool pane)
+    {
+        Unload();
+        Run("new");
+        if (Host.Invoke(() => NotesRibbon.FixedButtonPressed)) Run("click FixPaneVisibility");
+        if (Host.Invoke(() => NotesRibbon.NotesPaneButtonPressed) != pane) Run("click PaneManagement");
+        Run("select A1");
+    }
+
+    public static string Comment(string address) => Host.Invoke(() => ((Worksheet)Host.Excel.ActiveSheet).get_Range(address).Comment?.Text());
+
+    internal static string Db(int id, DBColumn column) => Host.Invoke(() => Notes.ActiveBook.dbSelect(id, column));
+
+    public static string Extracted(int id) => Path.Combine(Notes.AppDirectory, Db(id, DBColumn.ExtractionName));
+
+    /// <summary>A folder of its own for the test.</summary>
+    public static string Folder() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "addin-" + Guid.NewGuid().ToString("N"))).FullName;
 }

@@ -10,6 +10,7 @@ using ValsaRia.Core.Office;
 using ValsaRia.Example;
 using ValsaRia.Globalization;
 using Xunit;
+using static AddInHost;
 
 /// <summary>
 /// Copy and paste, search and go to, delete, rename, packing on close, and converting the old
@@ -25,29 +26,10 @@ public class AddInManageTests
         this.host = host;
     }
 
-    /// <summary>A new workbook, the pane emptied (Mono's message of each text note's unload answered), its toggle as asked, the pin off.</summary>
-    void NewBook(bool pane)
-    {
-        host.Run(Enumerable.Repeat("answer OK", Host.Invoke(() => All(NotesViewer.x).OfType<TabControl>().First().TabCount)).ToArray());
-        Host.Invoke(() => { NotesViewer.x.UnloadAllAndHide(); return 0; });
-        host.Run("answer", "new");
-        if (Host.Invoke(() => NotesRibbon.FixedButtonPressed)) host.Run("click FixPaneVisibility");
-        if (Host.Invoke(() => NotesRibbon.NotesPaneButtonPressed) != pane) host.Run("click PaneManagement");
-        host.Run("select A1");
-    }
-
-    static IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(d => new[] { d }.Concat(All(d)));
-
-    static string Comment(string address) => Host.Invoke(() => ((Worksheet)Host.Excel.ActiveSheet).get_Range(address).Comment?.Text());
-
-    static string Db(int id, DBColumn column) => Host.Invoke(() => Notes.ActiveBook.dbSelect(id, column));
-
-    static string Extracted(int id) => Path.Combine(Notes.AppDirectory, Db(id, DBColumn.ExtractionName));
-
     /// <summary>A path of that name in a folder of its own, written when text is given.</summary>
     static string Temp(string name, string text = null)
     {
-        string path = Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "g3-" + Guid.NewGuid().ToString("N"))).FullName, name);
+        string path = Path.Combine(Folder(), name);
         if (text != null) File.WriteAllText(path, text);
         return path;
     }
@@ -59,7 +41,7 @@ public class AddInManageTests
     [Fact]
     public void CopyNotesPastesValuesAndNotesUnderNewIdsWithinAndBetweenWorkbooks()
     {
-        NewBook(false);
+        host.NewBook(false);
         host.Run("type A1 apple pie", "type B1 banana", "select A1:B1", "click FromCells",
                  "select A1:B1", "click CopyNotes", "select A3", "click PasteNotes");
 
@@ -76,7 +58,7 @@ public class AddInManageTests
     [Fact]
     public void SearchListsTheTextNotesHoldingTheTextAndGoesToTheChosenOne()
     {
-        NewBook(false);
+        host.NewBook(false);
         // Notes 1 to 3 in A1, B4, C6; A2's web notes 4 to 10 come first in a search for "|1".
         host.Run("type A1 kiwi tart", "type B4 kiwi jam", "type C6 plum", "select A1:C6", "click FromCells", "select A2");
         host.Run(Enumerable.Repeat("click CaptureWebPage", 7).ToArray());
@@ -97,7 +79,7 @@ public class AddInManageTests
     [Fact]
     public void DeleteNoteRemovesTheSelectedNoteOrEveryNoteOfARange()
     {
-        NewBook(true);
+        host.NewBook(true);
         host.Run(Enumerable.Repeat("click CaptureWebPage", 10).ToArray());
         host.Run("select A3", "click CaptureWebPage", "select B4", "click CaptureWebPage", "click CaptureWebPage", "select A1");
         Host.Invoke(() => NotesViewer.x.SelectedNoteID = 1);
@@ -117,7 +99,7 @@ public class AddInManageTests
     [Fact]
     public void DeleteAttachmentRemovesTheSelectedOneAndItsFile()
     {
-        NewBook(false);
+        host.NewBook(false);
         host.Run("answer Open " + Temp("a.txt", "a"), "click AttachFile", "answer Open " + Temp("b.txt", "b"), "click AttachFile");
         string first = Extracted(1), second = Extracted(2);
         Assert.True(File.Exists(second));
@@ -134,7 +116,7 @@ public class AddInManageTests
     [Fact]
     public void RenameNoteRenamesTheSelectedTabOrAttachment()
     {
-        NewBook(false);
+        host.NewBook(false);
         Assert.Contains("box \"\"", host.Run("click CaptureWebPage", "answer OK Lunch menu", "click RenameNote"));
         Assert.Contains("box \"plan.txt\"", host.Run("answer Open " + Temp("plan.txt", "p"), "click AttachFile", "answer OK Plan B.txt", "click RenameNote"));
 
@@ -147,7 +129,7 @@ public class AddInManageTests
     [Fact]
     public void NotesArePackedIntoTheWorkbookOnCloseAndOpenAgainFromIt()
     {
-        NewBook(false);
+        host.NewBook(false);
         string book = Temp("packed.xlsx");
         host.Run("type A1 remember the milk", "click FromCells");
         string file = Extracted(1);
@@ -169,7 +151,7 @@ public class AddInManageTests
         string book = OldBook("cell 1 1 s see the link\ncomment 1 1 |1\ncell 2 1 s old text\ncomment 2 1 |2\n",
                               "cell 1 1 s lnk\ncell 1 2 s readme.txt\ncell 1 3 s docs/readme.txt\n" +
                               "cell 2 1 s rtf\ncell 2 2 s Old memo\ncell 2 4 s first chunk;\ncell 2 5 s second chunk\n");
-        NewBook(false);
+        host.NewBook(false);
         Assert.Contains("dialog \"" + Notes.AppName + "\": " + Lang.OldVersionDetected + " [OK]", host.Run("answer OK", "open " + book));
 
         Assert.Equal("Link Text", string.Join(" ", new[] { 1, 2 }.Select(id => Db(id, DBColumn.Type).ToNoteType())));
@@ -189,7 +171,7 @@ public class AddInManageTests
     [Fact]
     public void NextIdIsOneMoreThanTheHighestFromB1OrElseC1()
     {
-        NewBook(false);
+        host.NewBook(false);
         host.Run("click CaptureWebPage", "click CaptureWebPage", "click CaptureWebPage");
         Host.Invoke(() => NotesViewer.x.SelectedNoteID = 2);
         host.Run("answer Yes", "click DeleteNote", "click CaptureWebPage");
@@ -209,7 +191,7 @@ public class AddInManageTests
     [Fact]
     public void APackedNoteWhoseExtractedFileExistsIsTakenAsUnpacked()
     {
-        NewBook(false);
+        host.NewBook(false);
         string book = Temp("left.xlsx");
         host.Run("type A1 old text", "click FromCells");
         string file = Extracted(1);
@@ -234,7 +216,7 @@ public class AddInManageTests
                               "cell 3 1 s gone\ncell 3 2 s Unknown\n" +
                               "cell 4 1 s file\ncell 4 2 s data.csv\ncell 4 4 s a,b\n" +
                               "cell 5 1 s doc\ncell 5 4 s doc body\n");
-        NewBook(false);
+        host.NewBook(false);
         host.Run("answer OK", "open " + book, "answer");
 
         Assert.Equal("WebArchive WebLink None File File", string.Join(" ", Enumerable.Range(1, 5).Select(id => Db(id, DBColumn.Type).ToNoteType())));

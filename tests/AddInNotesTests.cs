@@ -12,6 +12,7 @@ using ValsaRia.Core;
 using ValsaRia.Example;
 using ValsaRia.Service;
 using Xunit;
+using static AddInHost;
 
 /// <summary>
 /// The notes pane and its pin, adding text notes, web pages, files and links, and opening an
@@ -27,29 +28,7 @@ public class AddInNotesTests
         this.host = host;
     }
 
-    static IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(d => new[] { d }.Concat(All(d)));
-
-    static ListView Attachments() => All(NotesViewer.x).OfType<ListView>().First();
-
-    /// <summary>The pane emptied (Mono's message of each text note's unload answered), a new workbook, the pane toggle as asked, the pin off, A1 selected.</summary>
-    void NewBook(bool pane)
-    {
-        host.Run(Enumerable.Repeat("answer OK", Host.Invoke(() => All(NotesViewer.x).OfType<TabControl>().First().TabCount)).ToArray());
-        Host.Invoke(() => { NotesViewer.x.UnloadAllAndHide(); return 0; });
-        host.Run("answer", "new");
-        if (Host.Invoke(() => NotesRibbon.FixedButtonPressed)) host.Run("click FixPaneVisibility");
-        if (Host.Invoke(() => NotesRibbon.NotesPaneButtonPressed) != pane) host.Run("click PaneManagement");
-        host.Run("select A1");
-    }
-
-    static string Comment(string address) => Host.Invoke(() => ((Worksheet)Host.Excel.ActiveSheet).get_Range(address).Comment?.Text());
-
-    static string Db(int id, DBColumn column) => Host.Invoke(() => Notes.ActiveBook.dbSelect(id, column));
-
-    static string Extracted(int id) => Path.Combine(Notes.AppDirectory, Db(id, DBColumn.ExtractionName));
-
-    /// <summary>A folder of its own for the test.</summary>
-    static string Folder() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "g1-" + Guid.NewGuid().ToString("N"))).FullName;
+    static ListView Attachments() => Host.All(NotesViewer.x).OfType<ListView>().First();
 
     static string Write(string folder, string name, string text)
     {
@@ -62,7 +41,7 @@ public class AddInNotesTests
     [Fact]
     public void PaneFollowsTheSelectedCellAndThePinKeepsIt()
     {
-        NewBook(true);
+        host.NewBook(true);
         Assert.Contains("notes pane: hidden", host.Run("click CaptureWebPage", "select B2", "pane"));
         string pane = host.Run("select A1", "pane");
         Assert.Contains("notes pane: shown, width 300, title \"Sheet1\\A1\"", pane);
@@ -82,7 +61,7 @@ public class AddInNotesTests
     [Fact]
     public void TextNotesAreAddedEmptyFromFilesAndFromATemplate()
     {
-        NewBook(true);
+        host.NewBook(true);
         string folder = Folder();
         string template = Host.Invoke(() => Write(Templates.Directory.FullName, "G1 Memo " + Guid.NewGuid().ToString("N").Substring(0, 6) + ".txt", "memo text"));
         try
@@ -112,7 +91,7 @@ public class AddInNotesTests
     [Fact]
     public void WebPagesAreAddedFromTheRibbonAndTheCellMenu()
     {
-        NewBook(true);
+        host.NewBook(true);
         string pane = host.Run("click CaptureWebPage", "select B1", "click Add Web Page", "pane");
 
         Assert.Equal(new[] { "|1", "|2" }, new[] { "A1", "B1" }.Select(Comment));
@@ -124,7 +103,7 @@ public class AddInNotesTests
     [Fact]
     public void AttachFileCopiesItIntoTheAppDirectory()
     {
-        NewBook(true);
+        host.NewBook(true);
         string file = Write(Folder(), "report.txt", "attached bytes");
         string pane = host.Run("answer Open " + file, "click AttachFile", "pane");
         File.Delete(file);
@@ -141,7 +120,7 @@ public class AddInNotesTests
     [Fact]
     public void AttachLinkIsRelativeToASavedWorkbookElseAbsolute()
     {
-        NewBook(true);
+        host.NewBook(true);
         string folder = Folder(), target = Write(folder, "sub dir/target.txt", "linked");
         host.Run("answer Open " + target, "click AttachLink");
         host.Run("save " + Path.Combine(folder, "book.xlsx"), "select B1");
@@ -189,7 +168,7 @@ public class AddInNotesTests
     [Fact]
     public void OpeningAnAttachmentStartsTheUnpackedFileOrTheLinkedOne()
     {
-        NewBook(true);
+        host.NewBook(true);
         string folder = Folder(), moved = Folder(), log = Path.Combine(folder, "started.log");
         host.Run("save " + Path.Combine(folder, "book.xlsx"));
         host.Run("answer Open " + Script(folder, "run.sh", log), "click AttachFile");
@@ -208,7 +187,7 @@ public class AddInNotesTests
     [Fact]
     public void CommentReferencesAreFoundAndReplacedAmongOtherText()
     {
-        NewBook(false);
+        host.NewBook(false);
         Host.Invoke(() =>
         {
             Worksheet ws = (Worksheet)Host.Excel.ActiveSheet;

@@ -15,6 +15,7 @@ using ValsaRia.Globalization;
 using ValsaRia.Properties;
 using ValsaRia.Service;
 using Xunit;
+using static AddInHost;
 
 /// <summary>
 /// The program's own jobs: the Basic version's limit, About and Register, Settings, Manual and
@@ -30,26 +31,7 @@ public class AddInProgramTests
         this.host = host;
     }
 
-    static IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(d => new[] { d }.Concat(All(d)));
-
-    static TabControl Tabs() => All(NotesViewer.x).OfType<TabControl>().First();
-
-    /// <summary>Empties the notes pane: each text note's unload shows Mono's message, answered.</summary>
-    void Unload()
-    {
-        host.Run(Enumerable.Repeat("answer OK", Host.Invoke(() => Tabs().TabCount)).ToArray());
-        Host.Invoke(() => { NotesViewer.x.UnloadAllAndHide(); return 0; });
-        host.Run("answer");
-    }
-
-    /// <summary>A new workbook, A1 selected, the notes pane toggle off and the pane empty.</summary>
-    void NewBook()
-    {
-        Unload();
-        host.Run("new");
-        if (Host.Invoke(() => NotesRibbon.NotesPaneButtonPressed)) host.Run("click PaneManagement");
-        host.Run("select A1");
-    }
+    static TabControl Tabs() => Host.All(NotesViewer.x).OfType<TabControl>().First();
 
     static object Db(int row, int column) =>
         Host.Invoke(() => ((Range)((Worksheet)Host.Excel.ActiveWorkbook.Worksheets[Notes.DatabaseWorksheetName]).Cells[row, column]).Value2);
@@ -65,7 +47,7 @@ public class AddInProgramTests
     public void FifteenNotesFitAndTheSixteenthLeadsToAbout()
     {
         Assert.True(Settings.Default.NotActivated);
-        NewBook();
+        host.NewBook(false);
         Assert.DoesNotContain(Lang.NotesLimit, host.Run(Enumerable.Repeat("click AddNote", 15).ToArray()));
 
         string refused = host.Run("answer Yes", "answer OK", "click AddNote");
@@ -74,7 +56,7 @@ public class AddInProgramTests
         // Rows 2 to 16 below the header hold notes 1 to 15; row 17 stays free.
         Assert.Equal(Enumerable.Range(1, 15).Select(i => i.ToString()).Concat(new string[] { null }), Enumerable.Range(2, 16).Select(r => Db(r, 1)?.ToString()));
         Assert.Equal(string.Concat(Enumerable.Range(1, 15).Select(i => "|" + i)), Host.Invoke(() => Notes.ActiveBook.ActiveCellComment));
-        Unload();
+        host.Unload();
     }
 
     [Fact]
@@ -125,7 +107,7 @@ public class AddInProgramTests
     }
 
     static string[] Listed() =>
-        Host.Invoke(() => All(Templates.dialog).OfType<ListView>().First().Items.Cast<ListViewItem>().Select(i => i.Text).ToArray());
+        Host.Invoke(() => Host.All(Templates.dialog).OfType<ListView>().First().Items.Cast<ListViewItem>().Select(i => i.Text).ToArray());
 
     [Fact]
     public void TemplatesDialogImportsRenamesAndDeletesTemplates()
@@ -141,7 +123,7 @@ public class AddInProgramTests
             // The label edited in the list renames the file, keeping the extension; Edit starts the new path.
             string started = Host.Invoke(() =>
             {
-                ListView list = All(Templates.dialog).OfType<ListView>().First();
+                ListView list = Host.All(Templates.dialog).OfType<ListView>().First();
                 ListViewItem item = list.Items.Cast<ListViewItem>().First(i => i.Text == name + "2");
                 typeof(ListView).GetMethod("OnAfterLabelEdit", BindingFlags.NonPublic | BindingFlags.Instance)
                                 .Invoke(list, new object[] { new LabelEditEventArgs(item.Index, name + "-minutes") });
@@ -166,7 +148,7 @@ public class AddInProgramTests
     [Fact]
     public void TextNoteSavedAsTemplateFromTheTabMenu()
     {
-        NewBook();
+        host.NewBook(false);
         host.Run("click AddNote");
         string[] before = Directory.GetFiles(Templates.Directory.FullName);
         host.Run("answer OK");
@@ -186,26 +168,26 @@ public class AddInProgramTests
         string added = Directory.GetFiles(Templates.Directory.FullName).Except(before).Single();
         File.Delete(added);
         Assert.Matches("^" + Lang.Unnamed + @"\d+\.doc$", Path.GetFileName(added));
-        Unload();
+        host.Unload();
     }
 
     [Fact]
     public void WebArchiveWithoutAnArchiveLeavesTheWebNote()
     {
-        NewBook();
+        host.NewBook(false);
         host.Run("click CaptureWebPage");
         int id = Host.Invoke(() => NotesViewer.x.SelectedNoteID);
 
         // Mono has no CDO class to build the archive: the note stays a web page, the cursor normal.
         Host.Invoke(() =>
         {
-            ToolStrip bar = All(NotesViewer.x.SelectedNote).OfType<ToolStrip>().First();
+            ToolStrip bar = Host.All(NotesViewer.x.SelectedNote).OfType<ToolStrip>().First();
             bar.Items.Cast<ToolStripItem>().First(i => i.Text == "Save as web archive").PerformClick();
             return 0;
         });
         Assert.Equal(NoteType.Web, Host.Invoke(() => Notes.ActiveBook.dbSelect(id, DBColumn.Type).ToNoteType()));
         Assert.Equal(XlMousePointer.xlDefault, Host.Excel.Cursor);
-        Unload();
+        host.Unload();
     }
 
     /// <summary>A toolbar button (Office 2003) as Create makes it: the Menu entry's number as its Parameter.</summary>
@@ -225,7 +207,7 @@ public class AddInProgramTests
     [Fact]
     public void ToolbarRoutesEachButtonByItsParameter()
     {
-        NewBook();
+        host.NewBook(false);
         CommandBarButton pin = Button("FixPaneVisibility");
         Host.Invoke(() => NotesCommandBar.FixPaneButton2003 = pin);
         try
@@ -259,7 +241,7 @@ public class AddInProgramTests
     [Fact]
     public void ToolbarPaneButtonFlipsAndSwitchesTheExternalPane()
     {
-        NewBook();
+        host.NewBook(false);
         string link = Temp(".txt", "linked");
         host.Run("answer Open " + link, "click AttachLink");
         var saved = Host.Invoke(() => Tuple.Create(Notes.xlVersion, NotesViewer.x, NotesSearcher.x, Settings.Default.ViewerPaneVisibility));
@@ -280,7 +262,7 @@ public class AddInProgramTests
             Click(pane);
             Assert.Equal(MsoButtonState.msoButtonDown, pane.State);
             Assert.True(Host.Invoke(() => CTPFactory.NotesPane2003.Visible));
-            Assert.Equal(Path.GetFileName(link), Host.Invoke(() => All(NotesViewer.x).OfType<ListView>().First().Items[0].Text));
+            Assert.Equal(Path.GetFileName(link), Host.Invoke(() => Host.All(NotesViewer.x).OfType<ListView>().First().Items[0].Text));
 
             Click(pane);
             Assert.Equal(MsoButtonState.msoButtonUp, pane.State);

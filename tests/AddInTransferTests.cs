@@ -7,6 +7,7 @@ using ValsaRia.Components;
 using ValsaRia.Core;
 using ValsaRia.Example;
 using Xunit;
+using static AddInHost;
 using Word = Microsoft.Office.Interop.Word;
 
 /// <summary>
@@ -23,17 +24,7 @@ public class AddInTransferTests
         this.host = host;
     }
 
-    /// <summary>A new workbook, the notes pane off (so no text note is loaded, whose unload would show Mono's message).</summary>
-    void NewBook()
-    {
-        host.Run("new");
-        if (Host.Invoke(() => NotesRibbon.NotesPaneButtonPressed))
-            host.Run("answer OK", "click PaneManagement", "answer");
-    }
-
     static Range Cell(string address) => ((Worksheet)Host.Excel.ActiveSheet).get_Range(address);
-
-    static string Comment(string address) => Host.Invoke(() => Cell(address).Comment?.Text());
 
     /// <summary>The text of the note a cell's comment references last, from its file in AppDirectory.</summary>
     static string LastNoteText(string address)
@@ -42,17 +33,10 @@ public class AddInTransferTests
         return Host.Invoke(() => File.ReadAllText(Path.Combine(Notes.AppDirectory, Notes.ActiveBook.dbSelect(id, DBColumn.ExtractionName))));
     }
 
-    static string Folder(string name)
-    {
-        string folder = Path.Combine(Path.GetTempPath(), "g2-" + name + "-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(folder);
-        return folder;
-    }
-
     [Fact]
     public void FromCommentsTurnsCommentTextIntoNotesKeepingReferences()
     {
-        NewBook();
+        host.NewBook(false);
         Host.Invoke(() => Cell("A1").AddComment("Red and green"));
         Host.Invoke(() => Cell("A2").AddComment("Only yellow|7"));
         host.Run("select A1:A3", "click FromComments");
@@ -67,7 +51,7 @@ public class AddInTransferTests
     [Fact]
     public void FromCellsTurnsEachValueIntoANoteOfItsCell()
     {
-        NewBook();
+        host.NewBook(false);
         host.Run("type B1 Hello cell", "type C2 42", "select B1:C2", "click FromCells");
 
         Assert.Equal("Hello cell", LastNoteText("B1"));
@@ -80,8 +64,8 @@ public class AddInTransferTests
     [Fact]
     public void ToFilesWritesEachNoteOfTheSelectionAsAFile()
     {
-        NewBook();
-        string folder = Folder("out"), source = Path.Combine(Folder("src"), "att.bin");
+        host.NewBook(false);
+        string folder = Folder(), source = Path.Combine(Folder(), "att.bin");
         File.WriteAllText(source, "attached bytes");
         host.Run("type A1 Text of A1", "select A1", "click FromCells",
                  "select B2", "answer Open " + source, "click AttachFile",
@@ -95,7 +79,7 @@ public class AddInTransferTests
     [Fact]
     public void ToWordPutsCaptionsAndTextNotesIntoANewDocument()
     {
-        NewBook();
+        host.NewBook(false);
         host.Run("type A1 First", "select A1", "click FromCells", "type A1 Caption one", "type A2 no notes",
                  "select A1:A2", "click ToWord");
 
@@ -107,8 +91,8 @@ public class AddInTransferTests
     [Fact]
     public void DirectoryIndexWritesTheFolderTreeFromTheActiveCell()
     {
-        NewBook();
-        string root = Folder("tree"), sub = Path.Combine(root, "sub"), big = Path.Combine(sub, "big.bin");
+        host.NewBook(false);
+        string root = Folder(), sub = Path.Combine(root, "sub"), big = Path.Combine(sub, "big.bin");
         Directory.CreateDirectory(sub);
         File.WriteAllBytes(big, new byte[1572864]);
         DateTime date = new DateTime(2021, 3, 5);
@@ -133,7 +117,7 @@ public class AddInTransferTests
     [Fact]
     public void DataContentIsChunkedFromColumnHOntoInsertedRowsAndReadBackWhole()
     {
-        NewBook();
+        host.NewBook(false);
         Host.Invoke(() =>
         {
             Notes notes = Notes.ActiveBook;
@@ -173,8 +157,8 @@ public class AddInTransferTests
     [Fact]
     public void LargeAttachmentIsPackedOnCloseOntoInsertedRowsUnpackedIdenticallyAndDeletedWithThem()
     {
-        NewBook();
-        string folder = Folder("pack"), large = Path.Combine(folder, "large.txt"), small = Path.Combine(folder, "small.txt");
+        host.NewBook(false);
+        string folder = Folder(), large = Path.Combine(folder, "large.txt"), small = Path.Combine(folder, "small.txt");
         // 195 chunks of 5120: 193 on the note's row, 2 on one inserted row; the second one reads as
         // a formula and the small file as a number, unless they are kept as text.
         StringBuilder sb = new StringBuilder();

@@ -312,7 +312,6 @@ namespace ValsaRia.Example
                 };
             }
 
-            public string Title { get { return Text; } }
             public object ContentControl { get; private set; }
 
             public MsoCTPDockPosition DockPosition
@@ -498,7 +497,8 @@ namespace ValsaRia.Example
             return s.ToString();
         }
 
-        private static IEnumerable<Control> All(Control parent)
+        /// <summary>Every control inside parent, at any depth.</summary>
+        public static IEnumerable<Control> All(Control parent)
         {
             foreach (Control c in parent.Controls)
             {

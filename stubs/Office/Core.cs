@@ -41,14 +41,10 @@ namespace Microsoft.Office.Core
     public enum MsoPenStyle { msoPenStyleNone = 0 }
     public enum MsoTextEffectAlignment { msoTextEffectAlignmentLeft = 1 }
 
-    /// <summary>Office's languages as LCIDs: each is 1033 (English) until the host sets it.</summary>
+    /// <summary>Office's languages as LCIDs: those of the machine's user interface culture.</summary>
     public class LanguageSettings
     {
-        readonly Dictionary<MsoAppLanguageID, int> ids = new Dictionary<MsoAppLanguageID, int>();
-
-        public int get_LanguageID(MsoAppLanguageID Id) => ids.ContainsKey(Id) ? ids[Id] : 1033;
-        /// <summary>Host: sets a language, e.g. 1049 for Russian.</summary>
-        public void set_LanguageID(MsoAppLanguageID Id, int lcid) => ids[Id] = lcid;
+        public int get_LanguageID(MsoAppLanguageID Id) => System.Globalization.CultureInfo.CurrentUICulture.LCID;
     }
 
     public interface _CommandBars : IEnumerable
@@ -169,7 +165,6 @@ namespace Microsoft.Office.Core
         public string Parameter { get; set; } = string.Empty;
         public bool Enabled { get; set; } = true;
         public bool Visible { get; set; } = true;
-        public bool BeginGroup { get; set; }
         public int Id { get; internal set; }
         public MsoControlType Type { get; internal set; }
         public CommandBar Parent { get; internal set; }
@@ -208,12 +203,5 @@ namespace Microsoft.Office.Core
         string Id { get; }
         string Tag { get; }
         object Context { get; }
-    }
-
-    /// <summary>The ribbon the host hands the onLoad callback; the host implements it.</summary>
-    public interface IRibbonUI
-    {
-        void Invalidate();
-        void InvalidateControl(string ControlID);
     }
 }

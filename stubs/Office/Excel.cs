@@ -51,15 +51,6 @@ namespace Microsoft.Office.Interop.Excel
         public Range ActiveCell => (ActiveSheet as Worksheet)?.activeCell;
         public object Selection => (ActiveSheet as Worksheet)?.selection;
 
-        /// <summary>Host: a cell being edited; Excel then disables Paste Special on the menu bar, as this does.</summary>
-        public bool EditMode
-        {
-            get { return !PasteSpecial.Enabled; }
-            set { PasteSpecial.Enabled = !value; }
-        }
-
-        CommandBarControl PasteSpecial => CommandBars["Worksheet Menu Bar"].FindControl(1, 18, null, null, true);
-
         public event AppEvents_WorkbookOpenEventHandler WorkbookOpen;
         public event AppEvents_SheetSelectionChangeEventHandler SheetSelectionChange;
         internal void OnWorkbookOpen(Workbook wb) => WorkbookOpen?.Invoke(wb);

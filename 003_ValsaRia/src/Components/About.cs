@@ -84,8 +84,8 @@ namespace ValsaRia.Components
         }
 
         /// <summary>
-        /// Only the licence server decides: a refused key shows Lang.BadKey and changes nothing.
-        /// An accepted one ends the Basic version's limits.
+        /// Only the licence server decides: a refused key shows Lang.BadKey, an accepted one
+        /// Lang.ThankYouRegister; neither changes the settings here.
         /// </summary>
         private void xActivate_Click(object sender, EventArgs e)
         {

@@ -67,21 +67,19 @@ namespace ValsaRia.Components
 
         /// <summary>
         /// One entry per Menu constant, shared by the toolbar and the ribbon: the ribbon control id
-        /// is the constant's name, and both show the same caption and Resources image. Action is
-        /// what the ribbon runs (the toolbar routes through CommandBar_Callback); the two toggles
-        /// have none, as NotesRibbon.OnToggle handles them.
+        /// is the constant's name, and both show the same caption and Resources image and run it
+        /// through Run.
         /// </summary>
         internal sealed class MenuEntry
         {
             internal readonly int Number;
             internal readonly string Id;
             internal readonly string Image;
-            internal readonly Action Action;
             private readonly Func<string> caption;
 
-            internal MenuEntry(int number, Func<string> caption, string image, Action action)
+            internal MenuEntry(int number, Func<string> caption, string image)
             {
-                Number = number; this.caption = caption; Image = image; Action = action;
+                Number = number; this.caption = caption; Image = image;
                 Id = typeof(Menu).GetFields(BindingFlags.NonPublic | BindingFlags.Static)
                                  .First(f => (int) f.GetValue(null) == number).Name;
             }
@@ -92,32 +90,31 @@ namespace ValsaRia.Components
 
         internal static readonly MenuEntry[] Entries =
         {
-            new MenuEntry(Menu.PaneManagement, () => Lang.Notes, "_NotesPane", null),
-            new MenuEntry(Menu.FixPaneVisibility, () => Lang.Pin, "_Fix", null),
-            new MenuEntry(Menu.SearchNotes, () => Lang.Search, "_Search", Notes.AddIn_SearchPane),
-            new MenuEntry(Menu.AddNote, () => Lang.TextNote, "_TextNote", Notes.AddIn_AddTextNote),
-            new MenuEntry(Menu.AddNoteFromTemplate, () => Lang.FromTemplate, "templates", Notes.AddIn_AddTextNoteFromTemplate),
-            new MenuEntry(Menu.CaptureWebPage, () => Lang.WebPage, "_WebNote", Notes.AddIn_AddWebPage),
-            new MenuEntry(Menu.AttachLink, () => Lang.AttachLink, "_AttachLink", Notes.AddIn_AttachLink),
-            new MenuEntry(Menu.AttachFile, () => Lang.AttachFile, "_AttachFile", Notes.AddIn_AttachFile),
-            new MenuEntry(Menu.RenameNote, () => Lang.RenameNote, "_RenameNote", Notes.AddIn_RenameNote),
-            new MenuEntry(Menu.DeleteNote, () => Lang.DeleteNote, "_DeleteNote", Notes.AddIn_DeleteNote),
-            new MenuEntry(Menu.DeleteAttachment, () => Lang.DeleteAttachment, "_DeleteAttachment", Notes.AddIn_DeleteAttachment),
-            new MenuEntry(Menu.FromComments, () => Lang.FromComments, "_Comments", Notes.AddIn_FromComments),
-            new MenuEntry(Menu.ToComments, () => Lang.ToComments, "_Comments", Notes.AddIn_ToComments),
-            new MenuEntry(Menu.FromCells, () => Lang.FromCells, "_Cells", Notes.AddIn_FromCells),
-            new MenuEntry(Menu.ToCells, () => Lang.ToCells, "_Cells", Notes.AddIn_ToCells),
-            new MenuEntry(Menu.FromFiles, () => Lang.FromFiles, "_Files", Notes.AddIn_FromFiles),
-            new MenuEntry(Menu.ToFiles, () => Lang.ToFiles, "_Files", Notes.AddIn_ToFiles),
-            new MenuEntry(Menu.ToWord, () => Lang.ExportToWord, "_ExportToWord", Notes.AddIn_ExportToWord),
-            new MenuEntry(Menu.Directory, () => Lang.DirectoryIndex, "_Directory", Notes.AddIn_DirectoryIndex),
-            new MenuEntry(Menu.CopyNotes, () => Lang.Copy, "_CopyNotes", Notes.AddIn_CopyNotes),
-            new MenuEntry(Menu.PasteNotes, () => Lang.Paste, "_PasteNotes", Notes.AddIn_PasteNotes),
-            new MenuEntry(Menu.Manual, () => Lang.Manual, "_Manual", Notes.AddIn_LaunchManual),
-            new MenuEntry(Menu.Settings, () => Lang.Settings, "_Settings", Notes.AddIn_LaunchSettings),
-            new MenuEntry(Menu.About, () => Lang.About, "_About", Notes.AddIn_LaunchAboutDialog),
-            // Register opens the same About dialog, as on the toolbar.
-            new MenuEntry(Menu.Register, () => Lang.Activation, "_Activation", Notes.AddIn_LaunchAboutDialog),
+            new MenuEntry(Menu.PaneManagement, () => Lang.Notes, "_NotesPane"),
+            new MenuEntry(Menu.FixPaneVisibility, () => Lang.Pin, "_Fix"),
+            new MenuEntry(Menu.SearchNotes, () => Lang.Search, "_Search"),
+            new MenuEntry(Menu.AddNote, () => Lang.TextNote, "_TextNote"),
+            new MenuEntry(Menu.AddNoteFromTemplate, () => Lang.FromTemplate, "templates"),
+            new MenuEntry(Menu.CaptureWebPage, () => Lang.WebPage, "_WebNote"),
+            new MenuEntry(Menu.AttachLink, () => Lang.AttachLink, "_AttachLink"),
+            new MenuEntry(Menu.AttachFile, () => Lang.AttachFile, "_AttachFile"),
+            new MenuEntry(Menu.RenameNote, () => Lang.RenameNote, "_RenameNote"),
+            new MenuEntry(Menu.DeleteNote, () => Lang.DeleteNote, "_DeleteNote"),
+            new MenuEntry(Menu.DeleteAttachment, () => Lang.DeleteAttachment, "_DeleteAttachment"),
+            new MenuEntry(Menu.FromComments, () => Lang.FromComments, "_Comments"),
+            new MenuEntry(Menu.ToComments, () => Lang.ToComments, "_Comments"),
+            new MenuEntry(Menu.FromCells, () => Lang.FromCells, "_Cells"),
+            new MenuEntry(Menu.ToCells, () => Lang.ToCells, "_Cells"),
+            new MenuEntry(Menu.FromFiles, () => Lang.FromFiles, "_Files"),
+            new MenuEntry(Menu.ToFiles, () => Lang.ToFiles, "_Files"),
+            new MenuEntry(Menu.ToWord, () => Lang.ExportToWord, "_ExportToWord"),
+            new MenuEntry(Menu.Directory, () => Lang.DirectoryIndex, "_Directory"),
+            new MenuEntry(Menu.CopyNotes, () => Lang.Copy, "_CopyNotes"),
+            new MenuEntry(Menu.PasteNotes, () => Lang.Paste, "_PasteNotes"),
+            new MenuEntry(Menu.Manual, () => Lang.Manual, "_Manual"),
+            new MenuEntry(Menu.Settings, () => Lang.Settings, "_Settings"),
+            new MenuEntry(Menu.About, () => Lang.About, "_About"),
+            new MenuEntry(Menu.Register, () => Lang.Activation, "_Activation"),
         };
 
         /// <summary>
@@ -169,7 +166,16 @@ namespace ValsaRia.Components
         /// </summary>
         private static void CommandBar_Callback(CommandBarButton ctrl, ref bool cancel)
         {
-            switch (ctrl.Parameter.ToInteger())
+            Run(ctrl.Parameter.ToInteger());
+        }
+
+        /// <summary>
+        /// Runs the action of a Menu entry, for a toolbar button or a ribbon button. The two
+        /// toggles flip the toolbar's own buttons; the ribbon's are handled by NotesRibbon.OnToggle.
+        /// </summary>
+        internal static void Run(int menu)
+        {
+            switch (menu)
             {
                 case (int)Menu.PaneManagement:
                     // Clicks are ignored while a cell is being edited, and the toggle state is

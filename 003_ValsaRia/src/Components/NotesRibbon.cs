@@ -36,8 +36,8 @@ namespace ValsaRia.Components
         public void OnAction(IRibbonControl control)
         {
             NotesCommandBar.MenuEntry entry = NotesCommandBar.FindEntry(control.Id);
-            if (entry != null && entry.Action != null)
-                entry.Action();
+            if (entry != null)
+                NotesCommandBar.Run(entry.Number);
         }
 
         /// <summary>

@@ -26,10 +26,8 @@ namespace ValsaRia.Core.Office
     [Guid("000C033B-0000-0000-C000-000000000046")]
     public interface CustomTaskPane
     {
-        string Title { get; }
         bool Visible { get; set; }
         int Width { get; set; }
-        int Height { get; set; }
         MsoCTPDockPosition DockPosition { get; set; }
         object ContentControl { get; }
     }
