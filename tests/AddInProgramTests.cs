@@ -172,19 +172,25 @@ public class AddInProgramTests
     }
 
     [Fact]
-    public void WebArchiveWithoutAnArchiveLeavesTheWebNote()
+    public void WebToolbarKeepsTheTypedAddressAndWithoutAnArchiveLeavesTheWebNote()
     {
         host.NewBook(false);
         host.Run("click CaptureWebPage");
         int id = Host.Invoke(() => NotesViewer.x.SelectedNoteID);
 
         // Mono has no CDO class to build the archive: the note stays a web page, the cursor normal.
-        Host.Invoke(() =>
+        // An address typed into the box keeps its case.
+        string typed = Host.Invoke(() =>
         {
             ToolStrip bar = Host.All(NotesViewer.x.SelectedNote).OfType<ToolStrip>().First();
             bar.Items.Cast<ToolStripItem>().First(i => i.Text == "Save as web archive").PerformClick();
-            return 0;
+            TextBox address = bar.Items.OfType<ToolStripTextBox>().First().TextBox;
+            MethodInfo wndProc = typeof(Control).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance);
+            foreach (char c in "Example.org/Page?Id=A")
+                wndProc.Invoke(address, new object[] { Message.Create(address.Handle, 0x102 /* WM_CHAR */, (IntPtr)c, IntPtr.Zero) });
+            return address.Text;
         });
+        Assert.Equal("Example.org/Page?Id=A", typed);
         Assert.Equal(NoteType.Web, Host.Invoke(() => Notes.ActiveBook.dbSelect(id, DBColumn.Type).ToNoteType()));
         Assert.Equal(XlMousePointer.xlDefault, Host.Excel.Cursor);
         host.Unload();

@@ -74,6 +74,12 @@ public class AddInTransferTests
         string text = Comment("A1"), file = Comment("B2");
         Assert.Equal("Text of A1", File.ReadAllText(Path.Combine(folder, "A1_" + text.Trim('|') + ".doc")));
         Assert.Equal("attached bytes", File.ReadAllText(Path.Combine(folder, "B2_" + file.Trim('|'))));
+
+        // Packed, the note is written over the longer file now there, which then ends where it does.
+        File.WriteAllText(Path.Combine(folder, "B2_" + file.Trim('|')), "older and longer bytes");
+        string book = Path.Combine(Folder(), "book.xlsx");
+        host.Run("save " + book, "close", "open " + book, "select A1:B2", "answer OK " + folder, "click ToFiles", "answer");
+        Assert.Equal("attached bytes", File.ReadAllText(Path.Combine(folder, "B2_" + file.Trim('|'))));
     }
 
     [Fact]

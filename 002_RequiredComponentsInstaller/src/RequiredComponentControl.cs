@@ -85,7 +85,7 @@ namespace RequiredComponentsInstaller
                     }
                 }
                 if (rcc.InstalationState == UserState.OK)
-                    rcc.Invoke(rcc.InstallAsync, fileName);
+                    rcc.InstallAsync(fileName);
             };
             asyncAction.BeginInvoke(InstallDoneAsyncCallbak, rcc);
         }
@@ -136,10 +136,11 @@ namespace RequiredComponentsInstaller
                 string ext = ".msi";
                 if (File.EndsWith("exe", StringComparison.InvariantCultureIgnoreCase))
                     ext = ".exe";
-                Process p = Process.Start(File, (ext == ".exe") ? @"/q" : @"/quiet");
-
-                p.WaitForExit();
-                ExitCode = p.ExitCode;
+                using (Process p = Process.Start(File, (ext == ".exe") ? @"/q" : @"/quiet"))
+                {
+                    p.WaitForExit();
+                    ExitCode = p.ExitCode;
+                }
                 InstalationState = ((ExitCode == 0 || ExitCode == 1638) ? UserState.OK : UserState.InstallingError);
             }
             catch

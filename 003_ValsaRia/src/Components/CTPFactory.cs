@@ -45,21 +45,21 @@ namespace ValsaRia.Components
         }
 
         /// <summary>
-        /// If the viewer type cannot be resolved, starts regasm from the runtime directory with
-        /// /codebase on this assembly so the pane's control can later be created by name; failures
-        /// are swallowed.
+        /// If the viewer's ProgId is not registered for COM, runs regasm from the runtime directory
+        /// with /codebase on this assembly and waits for it, so the pane's control can then be
+        /// created by name; failures are swallowed.
         /// </summary>
         private static void CheckActiveX()
         {
             try
             {
-                var z = Type.GetType("ValsaRia.Components.NotesViewer");
+                var z = Type.GetTypeFromProgID("ValsaRia.Components.NotesViewer");
                 if (z == null)
                 {
                     var regasmPath = Path.Combine(Path.GetDirectoryName(typeof (int).Assembly.Location), "regasm.exe");
                     Process.Start(regasmPath,
                                   string.Format("/codebase \"{0}\"",
-                                                Assembly.GetExecutingAssembly().Location));
+                                                Assembly.GetExecutingAssembly().Location)).WaitForExit();
                 }
             }
             catch (Exception e)
@@ -108,7 +108,7 @@ namespace ValsaRia.Components
             {
                 SearchPane2007 = CTPFactoryInst.CreateCTP(
                     "ValsaRia.Components.NotesSearcher",
-                    Lang.Notes,
+                    Lang.Search,
                     Missing);
 
                 SearchPane2007.Visible = false;

@@ -91,7 +91,10 @@ namespace ValsaRia.Components
                     Notes.ActiveBook.dbUpdateContent(NoteID, FilePath, DataEncoded.UTF8);
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
             finally
             {
                 // Runs even when saving throws, so the wait state never stays on.
@@ -344,7 +347,7 @@ namespace ValsaRia.Components
             // xURL
             // 
             resources.ApplyResources(this.xURL, "xURL");
-            this.xURL.CharacterCasing = System.Windows.Forms.CharacterCasing.Lower;
+            this.xURL.CharacterCasing = System.Windows.Forms.CharacterCasing.Normal;
             this.xURL.Name = "xURL";
             this.xURL.Overflow = System.Windows.Forms.ToolStripItemOverflow.Never;
             this.xURL.KeyDown += new System.Windows.Forms.KeyEventHandler(this.xURL_KeyDown);

@@ -1013,13 +1013,15 @@ namespace ValsaRia.Core
                     }
                     else
                     {
+                        // The chunks were read through Encoding.Default, so they go back through it
+                        // to give the stored bytes.
                         using (FileStream fs = new FileStream(DestinationFilePath, FileMode.Create, FileAccess.Write, FileShare.None))
                         {
-                            using (StreamWriter bw = new StreamWriter(fs))
+                            using (BinaryWriter bw = new BinaryWriter(fs, Encoding.Default))
                             {
                                 foreach (var x in dbSelectContent(NoteID))
                                 {
-                                    bw.Write(x);
+                                    bw.Write(Encoding.Default.GetBytes(x));
                                 }
                                 bw.Close();
                             }

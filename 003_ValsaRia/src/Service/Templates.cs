@@ -95,6 +95,11 @@ namespace ValsaRia.Service
 
         private void LV_SelectedIndexChanged(object sender, EventArgs e)
         {
+            // The previous preview is released first, so a file that fails to load shows none.
+            if (pictureBox1.BackgroundImage != null)
+                pictureBox1.BackgroundImage.Dispose();
+            pictureBox1.BackgroundImage = null;
+
             if (LV.SelectedItems.Count == 0)
             {
                 pictureBox1.BackgroundImage = null;
@@ -104,8 +109,7 @@ namespace ValsaRia.Service
             try
             {
                 string FilePath = LV.SelectedItems[0].Tag.ToString();
-                // The preview is read as RTF. Files that fail to load leave the previous picture
-                // in place.
+                // The preview is read as RTF.
                 textControl1.LoadFile(FilePath, RichTextBoxStreamType.RichText);
                 Bitmap bm = new Bitmap(textControl1.Width, textControl1.Height);
                 textControl1.DrawToBitmap(bm, textControl1.ClientRectangle);
@@ -160,6 +164,7 @@ namespace ValsaRia.Service
             }
             catch
             {
+                MessageBox.Show(Globalization.Lang.TemplateError, Notes.AppName, MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
