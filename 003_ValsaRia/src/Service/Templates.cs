@@ -95,10 +95,9 @@ namespace ValsaRia.Service
 
         private void LV_SelectedIndexChanged(object sender, EventArgs e)
         {
-            // The previous preview is released first, so a file that fails to load shows none.
+            // The previous preview is released; each path below replaces or clears it.
             if (pictureBox1.BackgroundImage != null)
                 pictureBox1.BackgroundImage.Dispose();
-            pictureBox1.BackgroundImage = null;
 
             if (LV.SelectedItems.Count == 0)
             {
@@ -120,7 +119,8 @@ namespace ValsaRia.Service
             }
             catch
             {
-
+                // A file that fails to load shows no preview.
+                pictureBox1.BackgroundImage = null;
             }
         }
 
