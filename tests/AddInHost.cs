@@ -10,7 +10,7 @@ using Xunit;
 
 // The add-in keeps static state (notes, panes, ribbon), so one host serves the whole test process:
 // started once on a UI thread of its own and driven like the example, by its command lines. The
-// add-in's tests share it in collection "AddIn"; no two collections run at once, as 002's
+// add-in's tests share it in collection "AddIn"; no two collections run at once, as the installer's
 // Application.Exit closes every open form of the process, the add-in's too.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 

@@ -12,7 +12,7 @@ using Microsoft.Win32;
 using RequiredComponentsInstaller;
 using Xunit;
 
-// 002 run in-process on FOLDER: packages are the stand-in (stubs/PackageInstaller), downloads go through
+// RequiredComponentsInstaller runs in-process on FOLDER: packages are the stand-in (stubs/PackageInstaller), downloads go through
 // WebRequest.DefaultWebProxy to a server on 127.0.0.1 that answers 200 (the stand-in), 404, or never.
 public class InstallerTests : IDisposable
 {

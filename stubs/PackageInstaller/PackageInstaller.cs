@@ -1,4 +1,4 @@
-// Stand-in for the Microsoft redistributable packages that 002_RequiredComponentsInstaller runs:
+// Stand-in for the Microsoft redistributable packages that RequiredComponentsInstaller runs:
 // VSTOR30.EXE, VSTOR30SP1.EXE (VSTO 3.0 runtime and SP1) and O2007PIA.MSI (Office 2007 PIAs).
 // It appends "<its own file name> <args>" to PackageInstaller.log in its own folder and exits 0.
 using System;
