@@ -279,7 +279,7 @@ namespace ValsaRia.Core
             keybd_event(0x11, 0x1d, 0x1, 0); //按Ctrl键
             keybd_event(0x0d, 0x1c, 0x1, 0); /*按回车键*/
             keybd_event(0x0d, 0x1c, 0x2 /*KEYEVENTF_KEYUP*/ | 0x1, 0); //释放按键
-            keybd_event((byte)(0x11), 0x1d, 0x2 | 0x1, 0); //释放Ctrl键
+            keybd_event(0x11, 0x1d, 0x2 | 0x1, 0); //释放Ctrl键
         }
 
         /// <summary>
@@ -576,9 +576,9 @@ namespace ValsaRia.Core
         {
             get
             {
-                Workbook ws = Application.ActiveWorkbook;
-                var notes = hooked.Find((x) => object.Equals(ws, x.ExcelWorkbook));
-                return notes ?? HookBook(ws);
+                Workbook wb = Application.ActiveWorkbook;
+                var notes = hooked.Find((x) => object.Equals(wb, x.ExcelWorkbook));
+                return notes ?? HookBook(wb);
             }
         }
 
@@ -586,9 +586,9 @@ namespace ValsaRia.Core
         {
             try
             {
-                Workbook ws = Application.Workbooks[BookName];
-                var notes = hooked.Find((x) => object.Equals(ws, x.ExcelWorkbook));
-                return notes ?? HookBook(ws);
+                Workbook wb = Application.Workbooks[BookName];
+                var notes = hooked.Find((x) => object.Equals(wb, x.ExcelWorkbook));
+                return notes ?? HookBook(wb);
             }
             catch
             {
@@ -824,8 +824,8 @@ namespace ValsaRia.Core
 
             if (id < 0 || row < 0) return -1;
 
-            ((DatabaseWorksheet.Cells[row, DBColumn.ID] as Range)).Value2 = (object)(int)id;
-            ((DatabaseWorksheet.Cells[row, DBColumn.Type] as Range)).Value2 = (object)(byte)type;
+            ((DatabaseWorksheet.Cells[row, DBColumn.ID] as Range)).Value2 = id;
+            ((DatabaseWorksheet.Cells[row, DBColumn.Type] as Range)).Value2 = (byte)type;
 
             return id;
         }
@@ -849,7 +849,6 @@ namespace ValsaRia.Core
                         string fileName = Path.Combine(AppDirectory, dbSelect(NoteID, DBColumn.ExtractionName));
                         if (d == PACKED && File.Exists(fileName))
                         {
-                            var fi = new FileInfo(fileName);
                             dbUpdate(NoteID, DBColumn.PackedState, d = UNPACKED);
                         }
                         return d;
@@ -898,7 +897,7 @@ namespace ValsaRia.Core
                     default:
                         StringBuilder sb = new StringBuilder();
                         int displayLength = dbSelect(NoteID, DBColumn.DataLength).ToInteger();
-                        int column1 = 8;
+                        int column1 = (int)DBColumn.DataContent;
                         int row = GetRowByID(NoteID);
                         dbSheet = DatabaseWorksheet;
 
@@ -936,7 +935,7 @@ namespace ValsaRia.Core
         IEnumerable<string> dbSelectContent(int NoteID)
         {
             int displayLength = dbSelect(NoteID, DBColumn.DataLength).ToInteger();
-            int column = 8;
+            int column = (int)DBColumn.DataContent;
             int row = GetRowByID(NoteID);
             dbSheet = DatabaseWorksheet;
 
@@ -999,13 +998,13 @@ namespace ValsaRia.Core
                             {
                                 using (FileStream fs = new FileStream(DestinationFilePath, FileMode.Create, FileAccess.Write, FileShare.None))
                                 {
-                                    using (StreamWriter bw = new StreamWriter(fs))
+                                    using (StreamWriter sw = new StreamWriter(fs))
                                     {
                                         foreach (var x in dbSelectContent(NoteID))
                                         {
-                                            bw.Write(x);
+                                            sw.Write(x);
                                         }
-                                        bw.Close();
+                                        sw.Close();
                                     }
                                 }
                             }
@@ -1070,32 +1069,32 @@ namespace ValsaRia.Core
                     int newDataLength = (int)Math.Ceiling((content.Length) / (double)binaryDataLengthPerSingleCell);
 
                     int startRow = dbRelayoutForData(NoteID, newDataLength);
-                    int startColumn = 8;
+                    int startColumn = (int)DBColumn.DataContent;
 
                     Worksheet dbSheet = DatabaseWorksheet;
 
-                    int num = content.Length / binaryDataLengthPerSingleCell;
+                    int fullChunks = content.Length / binaryDataLengthPerSingleCell;
                     int startIndex = 0;
-                    int num2 = 0;
+                    int chunk = 0;
                     // Each chunk goes in after a ' so that Excel keeps it as text, not as a number
                     // or a formula.
-                    while (num2 < num)
+                    while (chunk < fullChunks)
                     {
                         ((dbSheet.Cells[startRow, startColumn++] as Range)).Value2 =
-                            (object)("'" + content.Substring(startIndex, binaryDataLengthPerSingleCell));
+                            "'" + content.Substring(startIndex, binaryDataLengthPerSingleCell);
                         if (startColumn > dataRowLength)
                         {
                             startColumn = 1;
                             startRow++;
                         }
-                        num2++;
+                        chunk++;
                         startIndex += binaryDataLengthPerSingleCell;
                     }
 
                     // A whole last chunk leaves no rest: writing "" could empty the next note's ID.
                     if (startIndex < content.Length)
                         ((dbSheet.Cells[startRow, startColumn] as Range)).Value2 =
-                            (object)("'" + content.Substring(startIndex));
+                            "'" + content.Substring(startIndex);
                     break;
             }
         }
@@ -1108,7 +1107,7 @@ namespace ValsaRia.Core
         internal void dbUpdateContent(int NoteID, IEnumerable<string> Value)
         {
             int startRow = dbRelayoutForData(NoteID, Value.Count());
-            int startColumn = 8;
+            int startColumn = (int)DBColumn.DataContent;
             Worksheet ws = DatabaseWorksheet;
 
             foreach (var x in Value)
@@ -1127,27 +1126,27 @@ namespace ValsaRia.Core
             try
             {
                 FileInfo fi = new FileInfo(FilePath);
-                // Despite its name, isBase64 holds the chunk size in bytes: 5120 for RawBinary and
+                // chunkSize is in bytes: 5120 for RawBinary and
                 // 32000 for InBase64. Note that RawBinary text is written through
                 // Encoding.Default, not Base64.
-                int isBase64 = Base64Encode == DataEncoded.RawBinary ? binaryDataLengthPerSingleCell : textDataLengthPerSingleCell;
+                int chunkSize = Base64Encode == DataEncoded.RawBinary ? binaryDataLengthPerSingleCell : textDataLengthPerSingleCell;
                 // The chunk count comes from the file size; e.g. a 12000-byte RawBinary file needs
                 // Ceiling(12000 / 5120) = 3 cells.
-                int newDataLength = (int)Math.Ceiling(fi.Length / (double)isBase64);
+                int newDataLength = (int)Math.Ceiling(fi.Length / (double)chunkSize);
                 int startRow = dbRelayoutForData(NoteID, newDataLength);
 
                 using (FileStream fs = fi.OpenRead())
                 {
-                    Worksheet wb = DatabaseWorksheet;
-                    byte[] t = new byte[isBase64];
-                    int currentColumn = 8;
+                    Worksheet ws = DatabaseWorksheet;
+                    byte[] t = new byte[chunkSize];
+                    int currentColumn = (int)DBColumn.DataContent;
                     int l;
 
                     // Each read fills at most one chunk, so the last cell may be shorter; an empty
                     // file writes no cells and stores a length of 0.
-                    while ((l = fs.Read(t, 0, isBase64)) > 0)
+                    while ((l = fs.Read(t, 0, chunkSize)) > 0)
                     {
-                        ((wb.Cells[startRow, currentColumn++] as Range)).Value2 = "'" +
+                        ((ws.Cells[startRow, currentColumn++] as Range)).Value2 = "'" +
                             (Base64Encode == DataEncoded.InBase64 ?
                             Convert.ToBase64String(t, 0, l) :
                             Encoding.Default.GetString(t, 0, l));
@@ -1179,14 +1178,14 @@ namespace ValsaRia.Core
                 }
             }
 
-            int num1 = GetRowByID(NoteID);
+            int row = GetRowByID(NoteID);
             int length = dbSelect(NoteID, DBColumn.DataLength).ToInteger();
             // Row 1 of a note holds data in columns 8 to 200, which is 193 cells; each further row
             // holds 200 cells starting at column 1. With 500 chunks, Ceiling((500 - 193) / 200) =
             // 2 extra rows are deleted along with the note's own row.
-            int num2 = (int)Math.Ceiling((length - 193) / (double)dataRowLength);
+            int extraRows = (int)Math.Ceiling((length - 193) / (double)dataRowLength);
 
-            ((DatabaseWorksheet.Rows[(num1) + ":" + (num1 + num2), NO] as Range)).Delete(NO);
+            ((DatabaseWorksheet.Rows[(row) + ":" + (row + extraRows), NO] as Range)).Delete(NO);
         }
 
         /// <summary>
@@ -1196,11 +1195,11 @@ namespace ValsaRia.Core
         int dbRelayoutForData(int NoteID, int NewDataLength)
         {
             int startRow = GetRowByID(NoteID);
-            object NO1 = "H" + startRow;
-            object NO2 = "GR" + startRow;
+            object firstCell = "H" + startRow;
+            object lastCell = "GR" + startRow;
 
             // H to GR are columns 8 to 200, the data cells on the note's first row.
-            DatabaseWorksheet.get_Range(NO1, NO2).Clear();
+            DatabaseWorksheet.get_Range(firstCell, lastCell).Clear();
             int length = dbSelect(NoteID, DBColumn.DataLength).ToInteger();
             // Continuation rows exist only when the old chunk count is over the 193 cells that fit
             // on the first row; they are removed before the new count is laid out.
@@ -1217,7 +1216,7 @@ namespace ValsaRia.Core
             // note's row.
             if (NewDataLength > 193)
             {
-                int rows = (int)Math.Ceiling((NewDataLength - 193) / 200.0);
+                int rows = (int)Math.Ceiling((NewDataLength - 193) / (double)dataRowLength);
                 ((DatabaseWorksheet.Rows[(startRow + 1) + ":" + (startRow + rows), NO] as Range))
                     .Insert(XlDirection.xlDown, NO);
             }
@@ -1241,7 +1240,7 @@ namespace ValsaRia.Core
 
                 do
                 {
-                    yield return (DatabaseWorksheet.Cells[c2.Row, 1] as Range).Value2.ToInteger();
+                    yield return (DatabaseWorksheet.Cells[c2.Row, DBColumn.ID] as Range).Value2.ToInteger();
 
                     c2 = c1.Find(UNPACKED, c2, XlFindLookIn.xlFormulas, XlLookAt.xlWhole, XlSearchOrder.xlByRows, XlSearchDirection.xlNext, false, NO, false);
                 }
@@ -1321,9 +1320,9 @@ namespace ValsaRia.Core
                     if (dbSelect(from, DBColumn.PackedState) == PACKED)
                         dbSelectContentToFile(from, DataEncoded.RawBinary);
 
-                    object t1 = Path.Combine(AppDirectory, dbSelect(from, DBColumn.ExtractionName));
-                    object t2 = true;
-                    Word.Document wd = ac.Documents.Open(ref t1, ref NO, ref t2, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO);
+                    object fileName = Path.Combine(AppDirectory, dbSelect(from, DBColumn.ExtractionName));
+                    object readOnly = true;
+                    Word.Document wd = ac.Documents.Open(ref fileName, ref NO, ref readOnly, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO);
                     noteText = wd.Content.Text;
                 }
                 catch (Exception ex)
@@ -1598,7 +1597,6 @@ namespace ValsaRia.Core
                     RecoursiveDirectoryScan(s, ref ROW, ref COL);
                 }
 
-                string[] ff = Directory.GetFiles(CurrentFolder);
                 foreach (FileInfo f in di.GetFiles())
                 {
                     //<Filename>
@@ -1661,13 +1659,13 @@ namespace ValsaRia.Core
                             case ".doc":
                             case ".rtf":
                             case ".txt":
-                                object m1 = Content;
-                                object m2 = Word.WdSaveFormat.wdFormatDocument;
+                                object fileName = Content;
+                                object saveFormat = Word.WdSaveFormat.wdFormatDocument;
                                 appWord = new Word.ApplicationClass();
-                                Word.Document wDoc = appWord.Documents.Open(ref m1, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO);
+                                Word.Document wDoc = appWord.Documents.Open(ref fileName, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO);
 
-                                m1 = Path.Combine(AppDirectory, dbSelect(noteID, DBColumn.ExtractionName));
-                                wDoc.SaveAs(ref m1, ref m2, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO);
+                                fileName = Path.Combine(AppDirectory, dbSelect(noteID, DBColumn.ExtractionName));
+                                wDoc.SaveAs(ref fileName, ref saveFormat, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO);
                                 dbUpdate(noteID, DBColumn.PackedState, UNPACKED);
                                 break;
                         }
@@ -1696,16 +1694,16 @@ namespace ValsaRia.Core
                 }
                 else
                 {
-                    object doc1 = Content;
-                    object doc2 = Word.WdSaveFormat.wdFormatDocument;
+                    object fileName = Content;
+                    object saveFormat = Word.WdSaveFormat.wdFormatDocument;
                     #region CreateEmpty
 
-                    object m3 = Word.WdNewDocumentType.wdNewWebPage;
+                    object newDocType = Word.WdNewDocumentType.wdNewWebPage;
                     Word.ApplicationClass app1 = new Word.ApplicationClass();
-                    Word.Document doc0 = app1.Documents.Add(ref NO, ref NO, ref m3, ref NO);
+                    Word.Document doc = app1.Documents.Add(ref NO, ref NO, ref newDocType, ref NO);
 
-                    doc1 = Path.Combine(AppDirectory, dbSelect(noteID, DBColumn.ExtractionName));
-                    doc0.SaveAs(ref doc1, ref doc2, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO);
+                    fileName = Path.Combine(AppDirectory, dbSelect(noteID, DBColumn.ExtractionName));
+                    doc.SaveAs(ref fileName, ref saveFormat, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO);
                     dbUpdate(noteID, DBColumn.PackedState, UNPACKED);
                     dbUpdate(noteID, DBColumn.Type, NoteType.Text);
 
@@ -1715,9 +1713,9 @@ namespace ValsaRia.Core
                         {
                             #region Terminate
 
-                            object doc3 = Word.WdSaveOptions.wdDoNotSaveChanges;
-                            object doc4 = Word.WdOriginalFormat.wdWordDocument;
-                            doc0.Close(ref doc3, ref doc4, ref NO);
+                            object saveChanges = Word.WdSaveOptions.wdDoNotSaveChanges;
+                            object originalFormat = Word.WdOriginalFormat.wdWordDocument;
+                            doc.Close(ref saveChanges, ref originalFormat, ref NO);
 
                             app1.Quit(ref F, ref NO, ref NO);
                             System.Threading.Thread.Sleep(500);
@@ -1787,18 +1785,18 @@ namespace ValsaRia.Core
                                 int noteID = dbInsert(NoteType.Text);
                                 if (noteID < 0) return;
 
-                                object m3 = Word.WdNewDocumentType.wdNewWebPage;
-                                object m4 = Word.WdSaveFormat.wdFormatDocument;
+                                object newDocType = Word.WdNewDocumentType.wdNewWebPage;
+                                object saveFormat = Word.WdSaveFormat.wdFormatDocument;
                                 Word.ApplicationClass app1 = new Word.ApplicationClass();
-                                Word.Document doc = app1.Documents.Add(ref NO, ref NO, ref m3, ref NO);
+                                Word.Document doc = app1.Documents.Add(ref NO, ref NO, ref newDocType, ref NO);
 
-                                object t1 = Path.Combine(AppDirectory, dbSelect(noteID, DBColumn.ExtractionName));
-                                object ss = 0; object ee = 0; Word.Range sss = doc.Range(ref ss, ref ee);
+                                object fileName = Path.Combine(AppDirectory, dbSelect(noteID, DBColumn.ExtractionName));
+                                object start = 0; object end = 0; Word.Range range = doc.Range(ref start, ref end);
 
                                 comText = comText.RemoveSpecCharacters();
-                                sss.InsertAfter(comText);
+                                range.InsertAfter(comText);
 
-                                doc.SaveAs(ref t1, ref m4, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO);
+                                doc.SaveAs(ref fileName, ref saveFormat, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO);
                                 dbUpdate(noteID, DBColumn.PackedState, UNPACKED);
                                 dbUpdate(noteID, DBColumn.Type, NoteType.Text);
                                 if (app1 != null)
@@ -1835,8 +1833,8 @@ namespace ValsaRia.Core
         {
             try
             {
-                int s1n = NotesViewer.x.SelectedNoteID;
-                if (dbSelect(s1n, DBColumn.Type).ToNoteType() == NoteType.Text)
+                int noteID = NotesViewer.x.SelectedNoteID;
+                if (dbSelect(noteID, DBColumn.Type).ToNoteType() == NoteType.Text)
                 {
                     WebNote wn = NotesViewer.x.SelectedNote as WebNote;
                     Word.Document wd = wn.GetWordDocument();
@@ -1877,27 +1875,27 @@ namespace ValsaRia.Core
                     for (int j = 1; j <= columns; j++)
                     {
                         Range t = rng.Cells[i, j] as Range;
-                        object vvv = t.Value2;
-                        if (vvv != null)
+                        object value = t.Value2;
+                        if (value != null)
                         {
-                            string comText = vvv.ToString();
+                            string comText = value.ToString();
                             if (comText == string.Empty) continue;
 
                             int noteID = dbInsert(NoteType.Text);
                             if (noteID < 0) return;
 
-                            object m3 = Word.WdNewDocumentType.wdNewWebPage;
-                            object m4 = Word.WdSaveFormat.wdFormatDocument;
+                            object newDocType = Word.WdNewDocumentType.wdNewWebPage;
+                            object saveFormat = Word.WdSaveFormat.wdFormatDocument;
                             Word.ApplicationClass app1 = new Word.ApplicationClass();
-                            Word.Document doc = app1.Documents.Add(ref NO, ref NO, ref m3, ref NO);
+                            Word.Document doc = app1.Documents.Add(ref NO, ref NO, ref newDocType, ref NO);
 
-                            object t1 = Path.Combine(AppDirectory, dbSelect(noteID, DBColumn.ExtractionName));
-                            object ss = 0; object ee = 0; Word.Range sss = doc.Range(ref ss, ref ee);
+                            object fileName = Path.Combine(AppDirectory, dbSelect(noteID, DBColumn.ExtractionName));
+                            object start = 0; object end = 0; Word.Range range = doc.Range(ref start, ref end);
 
                             comText = comText.RemoveSpecCharacters();
-                            sss.InsertAfter(comText);
+                            range.InsertAfter(comText);
 
-                            doc.SaveAs(ref t1, ref m4, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO);
+                            doc.SaveAs(ref fileName, ref saveFormat, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO, ref NO);
                             dbUpdate(noteID, DBColumn.PackedState, UNPACKED);
                             dbUpdate(noteID, DBColumn.Type, NoteType.Text);
 
@@ -1936,8 +1934,8 @@ namespace ValsaRia.Core
             {
                 Application._wait(true);
 
-                int s1n = NotesViewer.x.SelectedNoteID;
-                if (dbSelect(s1n, DBColumn.Type).ToNoteType() == NoteType.Text)
+                int noteID = NotesViewer.x.SelectedNoteID;
+                if (dbSelect(noteID, DBColumn.Type).ToNoteType() == NoteType.Text)
                 {
                     WebNote wn = NotesViewer.x.SelectedNote as WebNote;
                     Word.Document wd = wn.GetWordDocument();
@@ -2013,18 +2011,18 @@ namespace ValsaRia.Core
         /// </summary>
         private void AddLinkNote(string SourceFilePath)
         {
-            string mask = ExcelWorkbook.FullName;
-            bool isPath = !string.IsNullOrEmpty(Path.GetDirectoryName(mask));
-            Uri path2 = new Uri(SourceFilePath);
+            string workbookPath = ExcelWorkbook.FullName;
+            bool isPath = !string.IsNullOrEmpty(Path.GetDirectoryName(workbookPath));
+            Uri link = new Uri(SourceFilePath);
 
             if (isPath)
-                path2 = new Uri(mask).MakeRelativeUri(path2);
+                link = new Uri(workbookPath).MakeRelativeUri(link);
 
             int id = dbInsert(NoteType.Link);
             if (id < 0) return;
 
             dbUpdate(id, DBColumn.NoteName, Path.GetFileName(SourceFilePath));
-            dbUpdate(id, DBColumn.DataContent, path2.ToString());
+            dbUpdate(id, DBColumn.DataContent, link.ToString());
 
             ActiveCellComment += "|" + id;
             NotesViewer.x.OpenNote(id, true);
@@ -2064,7 +2062,6 @@ namespace ValsaRia.Core
                         for (int j = 1; j <= columns; j++)
                         {
                             Range c1 = rng.Cells[i, j] as Range;
-                            string n = c1.get_Address(false, false, XlReferenceStyle.xlA1, NO, NO);
 
                             string[] ids = getCellComment(c1).Split(splitter, StringSplitOptions.RemoveEmptyEntries);
 
