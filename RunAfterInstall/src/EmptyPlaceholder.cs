@@ -36,12 +36,12 @@ namespace RunAfterInstall
 
                   try 
                   {
-                    FileInfo cd = new FileInfo(System.Reflection.Assembly.GetExecutingAssembly().Location);
+                    FileInfo assemblyFile = new FileInfo(System.Reflection.Assembly.GetExecutingAssembly().Location);
                     string path;
 
                     // The directory is the one holding this installer assembly, so the launched
                     // program runs from the install folder and resolves relative paths there.
-                    Directory.SetCurrentDirectory(path = cd.DirectoryName);
+                    Directory.SetCurrentDirectory(path = assemblyFile.DirectoryName);
                     // The child process is started and not waited on, so setup completes without
                     // depending on its outcome.
                     Process.Start(path + "\\" + "RequiredComponentsInstaller.exe");

@@ -53,8 +53,8 @@ namespace ValsaRia.Components
         {
             try
             {
-                var z = Type.GetTypeFromProgID("ValsaRia.Components.NotesViewer");
-                if (z == null)
+                var viewerType = Type.GetTypeFromProgID("ValsaRia.Components.NotesViewer");
+                if (viewerType == null)
                 {
                     var regasmPath = Path.Combine(Path.GetDirectoryName(typeof (int).Assembly.Location), "regasm.exe");
                     Process.Start(regasmPath,

@@ -177,7 +177,7 @@ namespace ValsaRia.Components
         {
             switch (menu)
             {
-                case (int)Menu.PaneManagement:
+                case Menu.PaneManagement:
                     // Clicks are ignored while a cell is being edited, and the toggle state is
                     // left unchanged so it stays in step with the pane.
                     if (Notes.Application.IsEditMode())
@@ -189,72 +189,72 @@ namespace ValsaRia.Components
                                            : MsoButtonState.msoButtonDown;
                     Notes.AddIn_NotesPaneVisibilitySwitch();
                     return;
-                case (int)Menu.AddNote:
+                case Menu.AddNote:
                     Notes.AddIn_AddTextNote();
                     return;
-                case (int)Menu.CaptureWebPage:
+                case Menu.CaptureWebPage:
                     Notes.AddIn_AddWebPage();
                     return;
-                case (int)Menu.AttachLink:
+                case Menu.AttachLink:
                     Notes.AddIn_AttachLink();
                     return;
-                case (int)Menu.AttachFile:
+                case Menu.AttachFile:
                     Notes.AddIn_AttachFile();
                     return;
-                case (int)Menu.FromComments:
+                case Menu.FromComments:
                     Notes.AddIn_FromComments();
                     return;
-                case (int)Menu.ToComments:
+                case Menu.ToComments:
                     Notes.AddIn_ToComments();
                     return;
-                case (int)Menu.FromCells:
+                case Menu.FromCells:
                     Notes.AddIn_FromCells();
                     return;
-                case (int)Menu.ToCells:
+                case Menu.ToCells:
                     Notes.AddIn_ToCells();
                     return;
-                case (int)Menu.FromFiles:
+                case Menu.FromFiles:
                     Notes.AddIn_FromFiles();
                     return;
-                case (int)Menu.ToFiles:
+                case Menu.ToFiles:
                     Notes.AddIn_ToFiles();
                     return;
-                case (int)Menu.ToWord:
+                case Menu.ToWord:
                     Notes.AddIn_ExportToWord();
                     return;
-                case (int)Menu.Directory:
+                case Menu.Directory:
                     Notes.AddIn_DirectoryIndex();
                     return;
-                case (int)Menu.CopyNotes:
+                case Menu.CopyNotes:
                     Notes.AddIn_CopyNotes();
                     return;
-                case (int)Menu.PasteNotes:
+                case Menu.PasteNotes:
                     Notes.AddIn_PasteNotes();
                     return;
-                case (int)Menu.SearchNotes:
+                case Menu.SearchNotes:
                     Notes.AddIn_SearchPane();
                     return;
-                case (int)Menu.DeleteNote:
+                case Menu.DeleteNote:
                     Notes.AddIn_DeleteNote();
                     return;
-                case (int)Menu.DeleteAttachment:
+                case Menu.DeleteAttachment:
                     Notes.AddIn_DeleteAttachment();
                     return;
-                case (int)Menu.RenameNote:
+                case Menu.RenameNote:
                     Notes.AddIn_RenameNote();
                     return;
-                case (int)Menu.Manual:
+                case Menu.Manual:
                     Notes.AddIn_LaunchManual();
                     return;
                 // Register has no handler of its own and opens the same About dialog.
-                case (int)Menu.Register:
-                case (int)Menu.About:
+                case Menu.Register:
+                case Menu.About:
                     Notes.AddIn_LaunchAboutDialog();
                     return;
-                case (int)Menu.Settings:
+                case Menu.Settings:
                     Notes.AddIn_LaunchSettings();
                     return;
-                case (int)Menu.FixPaneVisibility:
+                case Menu.FixPaneVisibility:
                     // Shares the visibility switch with PaneManagement but toggles its own button,
                     // so the two buttons can show different states.
                     FixPaneButton2003.State = FixPaneButton2003.State == MsoButtonState.msoButtonDown
@@ -262,7 +262,7 @@ namespace ValsaRia.Components
                                           : MsoButtonState.msoButtonDown;
                     Notes.AddIn_NotesPaneVisibilitySwitch();
                     break;
-                case (int)Menu.AddNoteFromTemplate:
+                case Menu.AddNoteFromTemplate:
                     Notes.AddIn_AddTextNoteFromTemplate();
                     break;
             }

@@ -228,16 +228,15 @@ namespace ValsaRia.Components
             {
                 try
                 {
-                    Type ComType = web.GetType();
+                    Type webBrowserType = web.GetType();
                     BindingFlags NonPublic = BindingFlags.NonPublic | BindingFlags.Instance;
-                    PropertyInfo pInfo = ComType.GetProperty("AxIWebBrowser2", NonPublic);
+                    PropertyInfo pInfo = webBrowserType.GetProperty("AxIWebBrowser2", NonPublic);
                     object axIWebBrowser2 = pInfo.GetValue(web, null);
                     // These internal framework names are looked up as strings. A mismatch throws
                     // here and is reported by the catch below.
                     Type UnsafeIWebBrowser2 = Assembly.GetAssembly(typeof(WebBrowser)).GetType("System.Windows.Forms.UnsafeNativeMethods+IWebBrowser2");
                     PropertyInfo DocProperty = UnsafeIWebBrowser2.GetProperty("Document");
-                    Word.Document wDoc = DocProperty.GetValue(axIWebBrowser2, null) as Word.Document;
-                    return wDoc;
+                    return DocProperty.GetValue(axIWebBrowser2, null) as Word.Document;
                 }
                 catch (Exception e)
                 {

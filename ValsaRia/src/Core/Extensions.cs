@@ -138,7 +138,7 @@ namespace ValsaRia.Core
                 if (cell == null) { return string.Empty; }
                 // Result looks like "Sheet1\B3". Passing false, false gives a relative address
                 // with no $ signs.
-                return (cell.Worksheet as _Worksheet).Name + "\\" + cell.get_Address(false, false, XlReferenceStyle.xlA1, Missing.Value, Missing.Value);
+                return cell.Worksheet.Name + "\\" + cell.get_Address(false, false, XlReferenceStyle.xlA1, Missing.Value, Missing.Value);
             }
             catch
             {
@@ -195,7 +195,7 @@ namespace ValsaRia.Core
                 var missing = Missing.Value;
                 // Looks up the control this code treats as Paste Special on the worksheet menu
                 // bar. Excel disables that command while a cell is being edited.
-                var pasteSpecial = ((_CommandBars)obj.CommandBars)["Worksheet Menu Bar"].FindControl(1, 18, missing, missing, true);
+                var pasteSpecial = obj.CommandBars["Worksheet Menu Bar"].FindControl(MsoControlType.msoControlButton, 18, missing, missing, true);
                 // A control that cannot be found is also treated as edit mode.
                 var value = pasteSpecial == null || !pasteSpecial.Enabled;
 

@@ -21,8 +21,7 @@ namespace ValsaRia.Core
         {
             // Returns null if the resource name is unknown, and that null is then passed on to the
             // conversion.
-            Image Picture = (Image)Properties.Resources.ResourceManager.GetObject(imageName);
-            return ImageToPictureDisp(Picture);
+            return ImageToPictureDisp((Image)Properties.Resources.ResourceManager.GetObject(imageName));
         }
     }
 }

@@ -220,13 +220,13 @@ namespace ValsaRia.Service
                 if (e.Label == null)
                     return;
 
-                string o = LV.Items[e.Item].Tag.ToString();
+                string oldPath = LV.Items[e.Item].Tag.ToString();
                 // Only the base name changes; the folder and extension stay. If the move fails,
                 // the edit is cancelled so the label keeps matching the file.
-                string newitem = Path.GetDirectoryName(o)+"\\"+e.Label+Path.GetExtension(o);
+                string newPath = Path.GetDirectoryName(oldPath)+"\\"+e.Label+Path.GetExtension(oldPath);
 
-                File.Move(o, newitem);
-                LV.Items[e.Item].Tag = newitem;
+                File.Move(oldPath, newPath);
+                LV.Items[e.Item].Tag = newPath;
             }
             catch
             {
