@@ -47,19 +47,11 @@ namespace Microsoft.Office.Core
         public int get_LanguageID(MsoAppLanguageID Id) => System.Globalization.CultureInfo.CurrentUICulture.LCID;
     }
 
-    public interface _CommandBars : IEnumerable
-    {
-        int Count { get; }
-        CommandBar this[object Index] { get; }
-        CommandBar Add(object Name, object Position, object MenuBar, object Temporary);
-        CommandBarControl FindControl(object Type, object Id, object Tag, object Visible);
-    }
-
     /// <summary>
     /// The application's command bars: at first the "Worksheet Menu Bar", holding the built-in
     /// button 18 (Paste Special, disabled while a cell is edited), and the cell context menu "Cell".
     /// </summary>
-    public class CommandBars : _CommandBars
+    public class CommandBars
     {
         readonly List<CommandBar> bars = new List<CommandBar>();
 

@@ -196,22 +196,11 @@ namespace Microsoft.Office.Interop.Excel
         }
     }
 
-    public interface _Worksheet
-    {
-        string Name { get; set; }
-        XlSheetVisibility Visible { get; set; }
-        Range Cells { get; }
-        Range Rows { get; }
-        Range get_Range(object Cell1, object Cell2 = null);
-        void Activate();
-        void Select(object Replace = null);
-    }
-
     /// <summary>
     /// A sheet of 65536 rows and 256 columns (A to IV), storing only the cells that hold something.
     /// It keeps its own selection and active cell (A1 at first).
     /// </summary>
-    public class Worksheet : _Worksheet
+    public class Worksheet
     {
         internal const int MaxRows = 65536, MaxColumns = 256;
         internal readonly Workbook book;
