@@ -201,7 +201,7 @@ public class AddInManageTests
         // Shown, the note keeps the file left behind and its row says so; closing packs that file.
         host.Run("open " + book, "select A1", "click PaneManagement");
         Assert.Equal("edited text", File.ReadAllText(file));
-        Assert.Equal("unpacked", Host.Invoke(() => ((Range)((Worksheet)Host.Excel.ActiveWorkbook.Worksheets[Notes.DatabaseWorksheetName]).Cells[2, 4]).Value2));
+        Assert.Equal("unpacked", Host.Invoke(() => ((Range)((Worksheet)Host.Excel.ActiveWorkbook.Worksheets[Notes.DatabaseWorksheetName]).Cells[2, DBColumn.PackedState]).Value2));
         host.Run("save", "answer OK", "close", "answer", "open " + book);
         Assert.False(File.Exists(file));
         Assert.Equal("edited text", Db(1, DBColumn.DataContent));

@@ -63,7 +63,7 @@ public class AddInNotesTests
     {
         host.NewBook(true);
         string folder = Folder();
-        string template = Host.Invoke(() => Write(Templates.Directory.FullName, "G1 Memo " + Guid.NewGuid().ToString("N").Substring(0, 6) + ".txt", "memo text"));
+        string template = Host.Invoke(() => Write(Templates.Directory.FullName, "Memo " + Guid.NewGuid().ToString("N").Substring(0, 6) + ".txt", "memo text"));
         try
         {
             host.Run("click AddNote", "click Add Text Note");

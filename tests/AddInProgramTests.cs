@@ -18,7 +18,7 @@ using Xunit;
 using static AddInHost;
 
 /// <summary>
-/// The program's own jobs: the Basic version's limit, About and Register, Settings, Manual and
+/// The program's own features: the Basic version's limit, About and Register, Settings, Manual and
 /// licence, templates, the web note's toolbar, and the Office 2003 toolbar and panes.
 /// </summary>
 [Collection("AddIn")]
@@ -38,7 +38,7 @@ public class AddInProgramTests
 
     static string Temp(string name, string text)
     {
-        string path = Path.Combine(Path.GetTempPath(), "g4-" + Guid.NewGuid().ToString("N").Substring(0, 8) + name);
+        string path = Path.Combine(Path.GetTempPath(), "addin-" + Guid.NewGuid().ToString("N").Substring(0, 8) + name);
         File.WriteAllText(path, text);
         return path;
     }
@@ -54,7 +54,7 @@ public class AddInProgramTests
         Assert.Contains("dialog \"\": " + Lang.NotesLimit + " [Yes] [No]\nanswered Yes\ndialog \"" + Lang.About + "\"", refused);
 
         // Rows 2 to 16 below the header hold notes 1 to 15; row 17 stays free.
-        Assert.Equal(Enumerable.Range(1, 15).Select(i => i.ToString()).Concat(new string[] { null }), Enumerable.Range(2, 16).Select(r => Db(r, 1)?.ToString()));
+        Assert.Equal(Enumerable.Range(1, 15).Select(i => i.ToString()).Concat(new string[] { null }), Enumerable.Range(2, 16).Select(r => Db(r, (int)DBColumn.ID)?.ToString()));
         Assert.Equal(string.Concat(Enumerable.Range(1, 15).Select(i => "|" + i)), Host.Invoke(() => Notes.ActiveBook.ActiveCellComment));
         host.Unload();
     }
@@ -62,11 +62,11 @@ public class AddInProgramTests
     [Fact]
     public void AboutAndRegisterShowTheBasicEditionAndRefuseAnyKey()
     {
-        string about = host.Run("answer Activate G4-1234-5678", "answer OK", "answer OK", "click About");
+        string about = host.Run("answer Activate ABCD-1234-5678", "answer OK", "answer OK", "click About");
         Assert.Contains("dialog \"" + Lang.About + "\" | " + Notes.AppName + " | " + Lang.BasicVersion + " | " + Lang.NonActivatedVersion
                         + " <" + Lang.HomePageUrl + "> <" + Lang.GetLicenseUrl + "> <" + Path.GetFileNameWithoutExtension(Lang.LicenseFile)
                         + "> | " + Lang.RemindToActivate, about);
-        Assert.Contains("answered Activate G4-1234-5678\ndialog \"" + Notes.AppName + "\": " + Lang.BadKey + " [OK]", about);
+        Assert.Contains("answered Activate ABCD-1234-5678\ndialog \"" + Notes.AppName + "\": " + Lang.BadKey + " [OK]", about);
         Assert.True(Settings.Default.NotActivated);
 
         string register = host.Run("answer OK", "click Register");

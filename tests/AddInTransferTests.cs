@@ -135,7 +135,7 @@ public class AddInTransferTests
             string text = new string('x', 5120) + "=" + new string('x', 6879);
             notes.dbUpdate(a, DBColumn.DataContent, text);
             Assert.Equal("3", notes.dbSelect(a, DBColumn.DataLength));
-            Assert.Equal(new[] { 5120, 5120, 1760, 0 }, Enumerable.Range(8, 4).Select(c => ((Range)db.Cells[2, c]).Value2.TryToString().Length));
+            Assert.Equal(new[] { 5120, 5120, 1760, 0 }, Enumerable.Range((int)DBColumn.DataContent, 4).Select(c => ((Range)db.Cells[2, c]).Value2.TryToString().Length));
             Assert.Equal(text, notes.dbSelect(a, DBColumn.DataContent));
 
             // Exactly the 193 chunks of the first row: the next note's row stays whole.
