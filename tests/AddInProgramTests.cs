@@ -102,8 +102,8 @@ public class AddInProgramTests
         // false), so Process.Start throws and the add-in's catch hides it: the files started
         // must be there.
         Assert.Equal("clicked Manual\n", host.Run("click Manual"));
-        Assert.True(File.Exists(Notes.Installed + "\\" + Lang.ManualFile), Lang.ManualFile);
-        Assert.True(File.Exists(Notes.Installed + "\\" + Lang.LicenseFile), Lang.LicenseFile);
+        Assert.True(File.Exists(Notes.InstallPath + "\\" + Lang.ManualFile), Lang.ManualFile);
+        Assert.True(File.Exists(Notes.InstallPath + "\\" + Lang.LicenseFile), Lang.LicenseFile);
     }
 
     static string[] Listed() =>

@@ -32,7 +32,7 @@ namespace ValsaRia.Core
         internal static OpenFileDialog OpenFileDialog;
         internal static ExcelVersion xlVersion;
         internal static Microsoft.Office.Interop.Excel.Application Application;
-        internal static string Installed;
+        internal static string InstallPath;
 
         private Worksheet m_DatabaseWorksheet;
 
@@ -96,7 +96,7 @@ namespace ValsaRia.Core
             OpenFileDialog.Title = AppName;
 
             string keyName = @"HKEY_CURRENT_USER\Software\Microsoft\Office\Excel\Addins\ValsaRiaAddIn";
-            Installed = (string)Registry.GetValue(keyName, "InstallPath", string.Empty);
+            InstallPath = (string)Registry.GetValue(keyName, "InstallPath", string.Empty);
         }
 
         private Notes(Workbook workBook)
@@ -470,7 +470,7 @@ namespace ValsaRia.Core
         {
             try
             {
-                string fileName = Installed + "\\" + Lang.ManualFile;
+                string fileName = InstallPath + "\\" + Lang.ManualFile;
                 Process.Start(fileName);
             }
             catch
@@ -491,7 +491,7 @@ namespace ValsaRia.Core
         {
             try
             {
-                Process.Start(Installed + "\\" + Lang.LicenseFile);
+                Process.Start(InstallPath + "\\" + Lang.LicenseFile);
             }
             catch
             {
