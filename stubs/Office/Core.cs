@@ -62,8 +62,6 @@ namespace Microsoft.Office.Core
             Add("Cell", MsoBarPosition.msoBarPopup, false, false);
         }
 
-        public int Count => bars.Count;
-        public IEnumerator GetEnumerator() => bars.ToArray().GetEnumerator();
         /// <summary>A bar by name or 1-based number; throws for a missing one, as Office does.</summary>
         public CommandBar this[object Index] => Arg.Item(bars, Index, b => b.Name);
 

@@ -1126,9 +1126,8 @@ namespace ValsaRia.Core
             try
             {
                 FileInfo fi = new FileInfo(FilePath);
-                // chunkSize is in bytes: 5120 for RawBinary and
-                // 32000 for InBase64. Note that RawBinary text is written through
-                // Encoding.Default, not Base64.
+                // chunkSize is in bytes: 5120 for RawBinary and 32000 for InBase64. Note that
+                // RawBinary text is written through Encoding.Default, not Base64.
                 int chunkSize = Base64Encode == DataEncoded.RawBinary ? binaryDataLengthPerSingleCell : textDataLengthPerSingleCell;
                 // The chunk count comes from the file size; e.g. a 12000-byte RawBinary file needs
                 // Ceiling(12000 / 5120) = 3 cells.
